@@ -1,0 +1,9 @@
+using BelsaVo.Wf;
+
+namespace BelsaVo
+{
+    public interface IPage
+    {
+        PageMng Page { get; set; }
+    }
+}

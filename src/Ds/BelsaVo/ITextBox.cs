@@ -1,0 +1,7 @@
+namespace BelsaVo
+{
+    public interface ITextBox
+    {
+        string Text { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BelsaVo.Rpt
+{
+    public interface IJsxItem
+    {
+        JsxItem Jsx { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace BelsaVo.Sgf
+{
+    public interface IParaProp
+    {
+        void AdjustByPara(SgfParas paras);
+
+        string GetSgfText(SgfParas paras);
+    }
+}

@@ -1,0 +1,9 @@
+namespace BelsaVo.Sgf
+{
+    public enum NodeChangedType
+    {
+        Initialize,
+        MoveNext,
+        MovePrev
+    }
+}

@@ -1,0 +1,9 @@
+namespace BelsaVo.Sgf.Yq.Engine
+{
+    public enum TransEntryTypeE
+    {
+        Exact,
+        Alpha,
+        Beta,
+    }
+}

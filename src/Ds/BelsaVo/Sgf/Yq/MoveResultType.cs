@@ -1,0 +1,13 @@
+namespace BelsaVo.Sgf.Yq
+{
+    public enum MoveResultType
+    {
+        NoRepeat,
+        ThreeFoldRepeat,
+        FiftyRuleRepeat,
+        TieNoMove,
+        TieNoMatePossible,
+        Check,
+        Mate,
+    }
+}

@@ -1,0 +1,4 @@
+namespace BelsaVo.Svg
+{
+    public delegate void ActionCompleteDelegate(JvgElm comp, string notify);
+}

@@ -1,0 +1,11 @@
+namespace BelsaVo.Svg
+{
+    public enum BtnState
+    {
+        Normal,
+        MouseOn,
+        MouseDown,
+        Disabled,
+        Checked
+    }
+}

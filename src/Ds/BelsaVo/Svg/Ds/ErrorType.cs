@@ -1,0 +1,10 @@
+namespace BelsaVo.Svg.Ds
+{
+    public enum ErrorType
+    {
+        L,
+        M,
+        Q,
+        H,
+    }
+}

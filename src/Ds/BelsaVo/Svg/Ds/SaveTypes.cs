@@ -1,0 +1,12 @@
+namespace BelsaVo.Svg.Ds
+{
+    public enum SaveTypes
+    {
+        JPG,
+        BMP,
+        PNG,
+        GIF,
+        TIFF,
+        UNSPECIFIED,
+    }
+}

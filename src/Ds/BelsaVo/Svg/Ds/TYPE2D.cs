@@ -1,0 +1,9 @@
+namespace BelsaVo.Svg.Ds
+{
+    public enum TYPE2D
+    {
+        Byte,
+        AlphaNumeric,
+        Numeric,
+    }
+}

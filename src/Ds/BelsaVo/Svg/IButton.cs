@@ -1,0 +1,7 @@
+namespace BelsaVo.Svg
+{
+    public interface IButton:IClick, IMouseOn
+    {
+        BtnState BtnStatus { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BelsaVo.Svg
+{
+    public interface IClick:IMouseOn
+    {
+        void OnClick();
+    }
+}

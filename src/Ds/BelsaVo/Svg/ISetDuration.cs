@@ -1,0 +1,7 @@
+namespace BelsaVo.Svg
+{
+    public interface ISetDuration
+    {
+        void SetDuration(int timePoint);
+    }
+}

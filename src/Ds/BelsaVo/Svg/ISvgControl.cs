@@ -1,0 +1,7 @@
+namespace BelsaVo.Svg
+{
+    public interface ISvgControl
+    {
+        JvgElm Screen { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace BelsaVo.Svg
+{
+    public enum PreserveAspectRatioType
+    {
+        xMidYMid,
+        none,
+        xMinYMin
+    }
+}

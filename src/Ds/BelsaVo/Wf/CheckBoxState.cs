@@ -1,0 +1,10 @@
+namespace BelsaVo.Wf
+{
+    public enum CheckBoxState
+    {
+        None,
+        Unchecked,
+        Checked,
+        Indeterminate,
+    }
+}

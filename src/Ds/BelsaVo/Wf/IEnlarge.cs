@@ -1,0 +1,7 @@
+namespace BelsaVo.Wf
+{
+    public interface IEnlarge
+    {
+        void DoEnlarge();
+    }
+}

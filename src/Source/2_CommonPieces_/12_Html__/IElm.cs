@@ -1,0 +1,10 @@
+namespace BelsaVo
+{
+    /// <summary>
+    /// 元素接口
+    /// </summary>
+    public interface IElm<TElm> where TElm : ElmBase<TElm>, new()
+    {
+        TElm Elm { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelsaVo.Wf.Svg
+{
+    public class MetadataElm : MetaElm
+    {
+        public MetadataElm(Builder bb)
+            : base(bb)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelsaVo
+{
+    /// <summary>
+    /// 含有边距属性。
+    /// </summary>
+    class DivElm : PkElm
+    {
+
+    }
+}
