@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using BelsaVo.ForServer;
+using System.Linq;
 using R = BelsaVo.RankX;
 
 namespace BelsaVo {

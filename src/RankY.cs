@@ -1,4 +1,3 @@
-using BelsaVo.ForServer;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;

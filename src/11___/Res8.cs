@@ -536,7 +536,7 @@ namespace BelsaVo.Wj
 
         public static bool Parse混合图像Buffer(byte[] buf, out string xmlContent, out Image? png)
         {
-            if (!Parse混合图像Buffer(buf, out xmlContent, out var pngBytes))
+            if (!Parse混合图像Buffer(buf, out xmlContent, out byte[] pngBytes))
             {
                 png = null;
                 return false;

@@ -1,4 +1,3 @@
-using BelsaVo.Win;
 using BelsaVo.Wf;
 using System;
 using System.Linq;

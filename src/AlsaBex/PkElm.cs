@@ -1000,6 +1000,15 @@ namespace BelsaVo
             return Load<ELM>(stm);
         }
 
+        public static ELM LoadResource<ELM>(string name) where ELM : PkElm
+        {
+            foreach (var assm in new[] { typeof(ELM).Assembly, System.Reflection.Assembly.GetEntryAssembly() })
+            {
+                string full = assm?.GetManifestResourceNames().FirstOrDefault(n => n == name || n.EndsWith("." + name));
+                if (full != null) return Load<ELM>(assm.GetManifestResourceStream(full));
+            }
+            return null;
+        }
         public static ElmList<ELM> LoadList<ELM>(IEnumerable<ELM> list) where ELM : PkElm
         {
             string nodeName = ExtendedMethods.DefNodeName(typeof(ELM));

@@ -289,62 +289,62 @@ namespace BelsaVo.Sgf
             return Regex.Matches(gameText, @"(;GM|;GaMe)\[(?<Val>\d+?)\]").Count;
         }
 
-        public static bool IsInfo(string key)
+        public static bool IsInfo(this string key)
         {
             return RootKeys.Contains(key);
         }
 
-        public static bool IsStandard(string key)
+        public static bool IsStandard(this string key)
         {
             return key.In("B", "W");
         }
 
-        public static bool IsSetup(string key)
+        public static bool IsSetup(this string key)
         {
             return key.In("AB", "AW", "AE", "HA", "FEN");
         }
 
-        public static bool IsMark(string key)
+        public static bool IsMark(this string key)
         {
             return MarkKeys.Contains(key);
         }
 
-        public static bool IsFreehand(string key)
+        public static bool IsFreehand(this string key)
         {
             return key == "FRH";
         }
 
-        public static bool Is图像(string key)
+        public static bool Is图像(this string key)
         {
             return key == "PIC";
         }
 
-        public static bool IsInfo(SgfProp prop)
+        public static bool IsInfo(this SgfProp prop)
         {
             return RootKeys.Contains(prop.Key);
         }
 
-        public static bool IsStd(SgfProp prop)
+        public static bool IsStd(this SgfProp prop)
         {
             return prop.Key.In("B", "W");
         }
 
-        public static bool IsSetup(SgfProp prop)
+        public static bool IsSetup(this SgfProp prop)
         {
             return prop.Key.In("AB", "AW", "AE", "HA", "FEN");
         }
 
-        public static bool IsMark(SgfProp prop)
+        public static bool IsMark(this SgfProp prop)
         {
             return MarkKeys.Contains(prop.Key);
         }
 
-        public static bool IsFreehand(SgfProp prop)
+        public static bool IsFreehand(this SgfProp prop)
         {
             return prop.Key == "FRH";
         }
 
-        public static bool Is图像(SgfProp prop)
+        public static bool Is图像(this SgfProp prop)
         {
             return prop.Key == "PIC";
         }
@@ -544,14 +544,18 @@ namespace BelsaVo.Sgf
 
             SgfWp seqW = seq as SgfWp;
             SgfXp seqX = seq as SgfXp;
+#if YQ_ENGINE
             SgfYp seqY = seq as SgfYp;
+#endif
 
             #endregion  //Locals
 
             if (seqW != null) return CreateThumbnailBitmapW(seqW);
 
+#if XQ_STONEBOARD && YQ_ENGINE
             if (seqX != null) return CreateThumbnailBitmapX(seqX.Root.Fen);
             if (seqY != null) return CreateThumbnailBitmapY(seqY.Root.Fen);
+#endif
 
             throw Gbl.Exception();
         }
@@ -647,6 +651,7 @@ namespace BelsaVo.Sgf
         }
 
 
+#if XQ_STONEBOARD && YQ_ENGINE // 需要缺失的 Xq.StoneBoard、国象引擎（Yq.ST/StoneBoard/SgfYp）与 Gbl.Page
         static void InitThumbnailsX()
         {
             ThumbnailsX = new NameCollection<Bitmap>();
@@ -791,6 +796,7 @@ namespace BelsaVo.Sgf
             }
             g.DrawRectangle(Pens.Blue, 0, 0, 8 * box - 1, 8 * box - 1);
         }
+#endif
 
 
         #endregion  //缩略图

@@ -5,8 +5,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using BelsaVo.Xml;
-using BelsaVo.Windows;
 
 namespace BelsaVo.Svg
 {
@@ -309,7 +307,7 @@ namespace BelsaVo.Svg
                 if (bmp != null) return bmp;
                 Res8 rk = Href;
                 if (rk == null) return null;
-                return bmp = (Bitmap)(ResItem<Bitmap>)Page.Res.Read8<ResBmpItem>(rk);
+                return bmp = Page.ReadBitmap(rk);
             }
             set { bmp = value; }
         }
@@ -745,7 +743,7 @@ namespace BelsaVo.Svg
         public void Speak(PkElm e, Action callback)
         {
             Speak();
-            Page.Snd.Speak(e.Text, () =>
+            Page.Snd.Speak(e.Val, () =>
             {
                 Stop();
                 callback.Invoke();

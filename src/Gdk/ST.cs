@@ -4,7 +4,7 @@ using System.Linq;
 using System.Drawing;
 
 
-namespace BelsaVo.Dortatix.Xq
+namespace BelsaVo.Sgf.Xq
 {
     /// <summary>象棋的子。</summary>
     public struct ST

@@ -13,6 +13,8 @@ namespace BelsaVo {
 
 		public static implicit operator string(ResKey rk) { return rk.ToString(); }
 
+		public System.Drawing.Bitmap ReadBitmap() { return GblRes2.ReadBitmap(this); }
+
 		public static ResKey From(string rk) {
 			if(rk == null) throw Gbl.Exception();
 			int index = rk.IndexOf('.');

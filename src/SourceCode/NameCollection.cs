@@ -114,15 +114,15 @@ namespace BelsaVo
         /// <summary>返回此实例的用户友好的字符串表现形式。</summary>
         public override string ToString()
         {
-            Str buf = null;
-            for (int i = 0; i < 10 && i < Keys.Count; i++) buf.Join(Keys[i], ",");
+            Str buf = new Str();
+            for (int i = 0; i < 10 && i < Keys.Count; i++) buf.Join(Keys[i]);
             if (Keys.Count > 10) buf += "...";
             return "数量=" + Count + "(" + buf + ")";
         }
         public string ToString_WithValues()
         {
-            Str buf = null;
-            for (int i = 0; i < 8 && i < Keys.Count; i++) buf.Join(Keys[i] + ":" + this[i], ",");
+            Str buf = new Str();
+            for (int i = 0; i < 8 && i < Keys.Count; i++) buf.Join(Keys[i] + ":" + this[i]);
             if (Keys.Count > 8) buf += "...";
             return "数量=" + Count + "(" + buf + ")";
         }

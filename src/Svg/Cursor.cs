@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Ad;
+using static BelsaVo.Wf.Ad;
 using BelsaVo;
 using BelsaVo.Wf;
 using Windows7.Multitouch;
@@ -110,6 +110,7 @@ namespace BelsaVo.Svg
         
         private static bool IsFromTouch()
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return false; // 只有 Windows 有触摸消息
             IntPtr extinfo = GetMessageExtraInfo();
 
             return (uint)MOUSEEVENTF_FROMTOUCH == ((uint)(int)extinfo & (uint)MOUSEEVENTF_FROMTOUCH);

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 
 using BelsaVo.Wf;
-using Ad;
+using static BelsaVo.Wf.Ad;
 
 namespace BelsaVo.Svg
 {

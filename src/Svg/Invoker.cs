@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 using System.Windows.Forms;
-using Ad;
+using static BelsaVo.Wf.Ad;
 using BelsaVo;
 
 namespace BelsaVo.Svg

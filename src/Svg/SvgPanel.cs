@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using BelsaVo.Wf;
-using Ad;
+using static BelsaVo.Wf.Ad;
 using System.Linq;
 using System.Runtime.CompilerServices;
 

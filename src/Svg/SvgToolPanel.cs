@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using BelsaVo.Wf;
-using Ad;
+using static BelsaVo.Wf.Ad;
 
 namespace BelsaVo.Svg
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace BelsaVo.Dortatix.Wq
+namespace BelsaVo.Sgf.Wq
 {
-    public static class Ext
+    public static class Ex
     {
         public static ResultType GetResultType(string sgfText)
         {

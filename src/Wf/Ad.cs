@@ -52,7 +52,7 @@ namespace BelsaVo.Wf
             }
             else {
                 ProductPath = Application.CommonAppDataPath;
-                var index = ProductPath.LastIndexOf('\\');
+                var index = ProductPath.LastIndexOf(Path.DirectorySeparatorChar);
                 if (index <= 0) return;
                 var items = ProductPath.Substring(index + 1).Split(new[] { '.' });
                 if (items.Length >= 3) {
@@ -61,7 +61,7 @@ namespace BelsaVo.Wf
                     }
                     else return;
                 }
-                index = ProductPath.LastIndexOf('\\');
+                index = ProductPath.LastIndexOf(Path.DirectorySeparatorChar);
                 if (index <= 0) return;
                 var p = ProductPath.Substring(0, index);
                 if (p.EndsWith("示例工作室") || p.EndsWith("BelsaVo"))
@@ -69,7 +69,7 @@ namespace BelsaVo.Wf
                 else
                     CompanyPath = ProductPath;
             }
-            Common8Path = CompanyPath + @"\Common8";
+            Common8Path = Path.Combine(CompanyPath, "Common8");
             if (!Directory.Exists(Common8Path)) Directory.CreateDirectory(Common8Path);
             if (!Gbl.IsSetupProgram) {
                 if (!Directory.Exists(ProductPath)) Directory.CreateDirectory(ProductPath);

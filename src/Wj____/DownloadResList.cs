@@ -212,7 +212,7 @@ namespace BelsaVo.Wj
             Su = new SuDataList(page, this, callbackIfSuccess, callbackIfFail);
         }
 
-        GsList<Item> Items = new GsList<Item>();
+        GsListBase<Item> Items = new GsListBase<Item>();
         public bool Is显示百分比进度 = true;
         public bool Is非获取资源数据包内嵌资源 = false;
         private int _总字节 = -999;
@@ -314,7 +314,7 @@ namespace BelsaVo.Wj
 
         public void AddXml不存在的内嵌关键资源列表(string xmlText)
         {
-            foreach (Res8 v in Regex.MatchXml资源(xmlText))
+            foreach (var v in Regex.MatchXml资源(xmlText))
             {
                 string rid = v;
                 ResKey rk = rid;
@@ -328,7 +328,7 @@ namespace BelsaVo.Wj
 
         public void AddSgf不存在的内嵌关键资源列表(string sgfText)
         {
-            foreach (Res8 v in Regex.MatchSgf资源(sgfText))
+            foreach (var v in Regex.MatchSgf资源(sgfText))
             {
                 string rid = v;
                 ResKey rk = rid;

@@ -33,7 +33,7 @@ namespace BelsaVo.Svg
 
         public bool IsLoop { get; set; }
 
-        public FadeManager(JvgElm comp, FadeType type, float duration, Action callback)
+        public FadeManager(JvgElm comp, FadeType type, float duration, Action callback = null)
             : base(comp, duration, callback)
         {
             Type = type;
@@ -112,12 +112,12 @@ namespace BelsaVo.Svg
             Comp.Opacity = CurrA;
         }
 
-        public FadeManagerEx(JvgElm comp, float obj, float duration, Action callback)
+        public FadeManagerEx(JvgElm comp, float obj, float duration, Action callback = null)
             : this(comp, comp.Opacity, obj, duration, callback)
         {
         }
 
-        public FadeManagerEx(JvgElm comp, float from, float to, float duration, Action callback)
+        public FadeManagerEx(JvgElm comp, float from, float to, float duration, Action callback = null)
             : base(comp, duration, callback)
         {
             comp.Opacity = From = from;

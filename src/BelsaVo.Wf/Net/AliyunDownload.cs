@@ -109,7 +109,7 @@ namespace BelsaVo.Wj
                     // 匹配并下载文本中的资源
                     if (Res8.IsXml(rid) || Res8.IsSvg(rid))
                     {
-                        foreach (Res8 retRid in Regex.MatchXml资源(txt))
+                        foreach (var retRid in Regex.MatchXml资源(txt))
                         {
                             string strRid = (string)retRid;
                             if (GblRes.IsExists(strRid))
@@ -125,7 +125,7 @@ namespace BelsaVo.Wj
                     }
                     else if (Res8.IsSgf(rid))
                     {
-                        foreach (Res8 retRid in Regex.MatchSgf资源(txt))
+                        foreach (var retRid in Regex.MatchSgf资源(txt))
                         {
                             string strRid = (string)retRid;
                             if (GblRes.IsExists(strRid))

@@ -1,5 +1,4 @@
 using BelsaVo.Net;
-using BelsaVo.Wf.Ds;
 
 namespace BelsaVo
 {

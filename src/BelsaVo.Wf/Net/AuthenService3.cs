@@ -1,6 +1,6 @@
 using BelsaVo.Net;
 using BelsaVo.Wf;
-using BelsaVo.Wf.Ds;
+using BelsaVo.Svg.Ds;
 
 namespace BelsaVo.Wj
 {
@@ -192,7 +192,7 @@ namespace BelsaVo.Wj
         public static bool CompareMechineSerial(PkElm ms1, PkElm ms2)
         {
             int 有变动X = 0, 有变动Y = 0;
-            foreach (var cx in ms1)
+            foreach (PkElm cx in ms1)
                 if (cx.NodeName == "C")
                 {
                     string s = cx.Attr("V");
@@ -203,7 +203,7 @@ namespace BelsaVo.Wj
                     string s = cx.Attr("V");
                     if (ms2.ByPath($"D[@V='{s}']") == null) ++有变动Y;
                 }
-            foreach (var cx in ms2)
+            foreach (PkElm cx in ms2)
                 if (cx.NodeName == "C")
                 {
                     string s = cx.Attr("V");

@@ -106,7 +106,7 @@ namespace BelsaVo.Svg {
 			get { var r = E.OuterXml;return r==""?null:r; }
 		}
 		//编辑格式.
-		public string AOuterXml编辑格式 { get { return PkElm.LoadXml(OuterXml).AOuterXml编辑格式; } }
+		public string AOuterXml编辑格式 { get { return PkElm.Load(OuterXml).AOuterXml编辑格式; } }
 		List<string> ADebug类型层次 {
 			get {
 				List<string> ls = new List<string>();
@@ -764,7 +764,7 @@ namespace BelsaVo.Svg {
 					return new RotateManager(this, p.ToF, p.DurF) { IsLoop = p.IsLoop };
 				case "V": Visible = true;
 					if (p.From != null) this.Opacity = p.FromF;
-					FadeType type = p.ToF > p.FromF ? FadeType.FadeIn : FadeType.FadeOut;
+					FadeType type = p.ToF > p.FromF ? FadeType.透明渐显 : FadeType.透明渐隐;
 					return new FadeManager(this, type, p.DurF);
 				default: throw Gbl.Exception();
 			}
@@ -840,7 +840,7 @@ namespace BelsaVo.Svg {
 					return new RotateManager(this, p.ToF, p.DurF) { IsLoop = p.IsLoop };
 				case "V": Visible = true;
 					if (p.From != null) this.Opacity = p.FromF;
-					FadeType type = p.ToF > p.FromF ? FadeType.FadeIn : FadeType.FadeOut;
+					FadeType type = p.ToF > p.FromF ? FadeType.透明渐显 : FadeType.透明渐隐;
 					return new FadeManager(this, type, p.DurF);
 				default: throw Gbl.Exception();
 			}

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using BelsaVo;
 using System.Windows.Forms;
-using static BelsaVo.Extend_ControlConfig;
 
 using System.Diagnostics;
 

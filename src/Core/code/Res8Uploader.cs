@@ -28,9 +28,9 @@ namespace BelsaVo.Wf {
 			string text=Func(data);						//被上传的资源文本（字符串或text后者xml反序列化后的字符串）必须符合引号平衡以及[x]x@y(x表示路径)的外部资源规定
 			Res8 r8=Res8.MakeRID(Type,text);
 			if(this.Any(i=>i.R8==r8))return r8;
-			if(r8.IsYml)Inners.Or(text.MatchYml资源());
-			else if(r8.IsSgf) Inners.Or(text.MatchSgf资源());
-			else if(r8.IsXml类) Inners.Or(text.MatchXml资源());
+			if(r8.IsYml)Inners.Or(Regex.MatchYml资源(text));
+			else if(r8.IsSgf) Inners.Or(Regex.MatchSgf资源(text));
+			else if(r8.IsXml类) Inners.Or(Regex.MatchXml资源(text));
 			Add(new Item {R8=r8,Data=data,Text=text}); //外部资源必须为Xml类型
 			return r8;
 		}
@@ -92,9 +92,9 @@ namespace BelsaVo.Wf {
 		private Res8ListUploader(PageMng page,IEnumerable<Res8> list) {
 			Page=page;
 			foreach(Res8 r8 in list) { //外部资源必须为Xml类型
-				if(r8.IsYml)this.Or(r8.ReadText().MatchYml资源());
-				else if(r8.IsSgf) this.Or(r8.ReadText().MatchSgf资源());
-				else if(r8.IsXml类) this.Or(r8.ReadText().MatchXml资源());
+				if(r8.IsYml)this.Or(Regex.MatchYml资源(r8.ReadText()));
+				else if(r8.IsSgf) this.Or(Regex.MatchSgf资源(r8.ReadText()));
+				else if(r8.IsXml类) this.Or(Regex.MatchXml资源(r8.ReadText()));
 				this.Or(r8);
 			}
 		}

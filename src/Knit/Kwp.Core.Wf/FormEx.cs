@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Management;
 
 using BelsaVo;
-using BelsaVo.Web;
 
 namespace BelsaVo.Wf
 {

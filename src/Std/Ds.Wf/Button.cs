@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using BelsaVo.Win;
 
 namespace BelsaVo.Wf;
 

@@ -1,18 +1,27 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 
 namespace BelsaVo {
     //带表达式的SQL
-    public class SqlAdapterS {
-        public static implicit operator SqlAdapterS(string sql) {
-            return new SqlAdapterS { SqlDirect = sql };
+    public class SqlAdapter {
+        public static implicit operator SqlAdapter(string sql) {
+            return new SqlAdapter { SqlDirect = sql };
         }
 
-        public static implicit operator SqlAdapterS(SbElm sb) {
-            return new SqlAdapterS { Builder = sb };
+        public static implicit operator SqlAdapter(SbElm sb) {
+            return new SqlAdapter { Builder = sb };
         }
+
+        public IRunningContext RunningContext { get; set; }
+        //命名参数：@T0... 文本，@B0... 二进制
+        public List<string> CommandPars = new List<string>();
+        public List<byte[]> BinaryPars = new List<byte[]>();
+        public void AddCommandPar(string text) => CommandPars.Add(text);
+        public void AddBinaryPar(byte[] data) => BinaryPars.Add(data);
 
         bool useTransaction;
         public bool UseTransaction {
@@ -60,7 +69,7 @@ namespace BelsaVo {
                 throw Gbl.Exception();
         }
 
-        public string Sql {
+        public virtual string Sql {
             get {
                 string prevSql = null != PrevSql ? PrevSql.Sql + "\n" : null;
                 string sql = GetSql();
@@ -73,9 +82,19 @@ namespace BelsaVo {
         
         public virtual SqlCommand CreateCommand(SqlConnection cnn) {
             var sql = Sql;
-            return new SqlCommand(Sql, cnn) { CommandTimeout = CmdTimeout, };
+            var cmd = new SqlCommand(Sql, cnn) { CommandTimeout = CmdTimeout, };
+            for (int i = 0; i < CommandPars.Count; i++) cmd.Parameters.Add("@T" + i, SqlDbType.NVarChar, -1).Value = CommandPars[i];
+            for (int i = 0; i < BinaryPars.Count; i++) cmd.Parameters.Add("@B" + i, SqlDbType.VarBinary, -1).Value = BinaryPars[i];
+            return cmd;
         }
     }
+
+    public class SqlSelecter : SqlAdapter {
+        public static implicit operator SqlSelecter(string sql) => new SqlSelecter { SqlDirect = sql };
+        public static implicit operator SqlSelecter(SbElm sb) => new SqlSelecter { Builder = sb };
+    }
+
+    public interface IRunningContext { }
 
     public class SqlTmpTable : SqlAdapterU {
         public string IntoToken { get; private set; }

@@ -1,9 +1,11 @@
 using System.IO;
+using BelsaVo.Wf;
 
 namespace BelsaVo 
 { 
 public class ResElm : RootElm<ResElm>
 {
+	public ResElm(Builder bb) : base(bb) { }
 	public const string SolutionPath = @"D:\P15\";
 
 	public Res8 RID 

@@ -1,4 +1,5 @@
 using BelsaVo.Svg;
+using BelsaVo.Wf;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
@@ -30,7 +31,7 @@ namespace BelsaVo.Svg.Ds
 				{
 					try
 					{
-						PkElm initData = PkElm.LoadAsWritable(configFile);
+						PkElm initData = PkElm.Load(configFile);
 						PkElm authData = initData["Authentication"];
 						return authData == null || authData.HasAttr("ProductCode") == false || authData.HasAttr("RegistedCode") == false;
 					}catch

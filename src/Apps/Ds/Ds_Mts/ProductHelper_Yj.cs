@@ -4,7 +4,7 @@ using Microsoft.Win32;
 using System;
 using System.Diagnostics;
 using System.IO;
-using Win32API;
+using BelsaVo.Wf;
 
 namespace BelsaVo.Svg.Ds
 {
@@ -76,7 +76,7 @@ namespace BelsaVo.Svg.Ds
 
             su.Query获取资源下载方式(100000000, OnSuccess, e => OnFail(e));
 
-            void OnSuccess(BelsaVo.SuData.Pk获取资源下载方式 rv)
+            void OnSuccess(SuData.Pk获取资源下载方式 rv)
             {
                 if (rv.Type == "拒绝访问")
                 {
@@ -100,7 +100,7 @@ namespace BelsaVo.Svg.Ds
                 Page.Error(err);
             }
 
-            void HttpDownload(BelsaVo.SuData.Pk获取资源下载方式 rv)
+            void HttpDownload(SuData.Pk获取资源下载方式 rv)
             {
                 string endpoint = Crypto2.DecryptFromBase64("OSS_KEY_PLACEHOLDER", rv.Endpoint);
                 string accessKeyId = Crypto2.DecryptFromBase64("OSS_KEY_PLACEHOLDER", rv.AccessId);
@@ -151,19 +151,19 @@ namespace BelsaVo.Svg.Ds
                         }
                         if (this.Is取消安装)
                         {
-                            Mts.Async(this.取消成功Callback);
+                            Mts.Invoke(this.取消成功Callback);
                         }
                         else
                         {
                             Process[] arrayProcess = Process.GetProcessesByName(fileInfo.NameWithoutExtension());
                             if (arrayProcess?.Length == 0)
                                 Process.Start(localFilePath);
-                            Mts.Async(callbackIfSuccess);
+                            Mts.Invoke(callbackIfSuccess);
                         }
                     }
                     catch (Exception ex)
                     {
-                        Mts.Async(() =>
+                        Mts.Invoke(() =>
                         {
                             productElm.Run安装失败();
                             Page.Error("下载文件失败！" + ex.Message);
@@ -189,7 +189,7 @@ namespace BelsaVo.Svg.Ds
                         {
                             bufferedStream.Write(bufferBytes, 0, byteCount);
                             已下载文件大小 += byteCount;
-                            Mts.Async(() => productElm.获取安装文件进度(已下载文件大小, 需下载文件大小));
+                            Mts.Invoke(() => productElm.获取安装文件进度(已下载文件大小, 需下载文件大小));
                         }
                     }
                     finally

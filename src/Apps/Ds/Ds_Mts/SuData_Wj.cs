@@ -5,7 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using BelsaVo;
 using BelsaVo.Svg;
-using Win32API;
+using BelsaVo.Wf;
 
 namespace BelsaVo.Svg.Ds
 {
@@ -47,7 +47,7 @@ namespace BelsaVo.Svg.Ds
                 throw Gbl.Exception();
 
             So = new SuData(page);
-            So.Query更新检测(Def.ProductKey, Application.ProductVersion, (BelsaVo.SuData.Pk更新检测 rv) =>
+            So.Query更新检测(Def.ProductKey, Application.ProductVersion, (SuData.Pk更新检测 rv) =>
             {
                 if (rv.Type == "没有文件")
                 {
@@ -75,7 +75,7 @@ namespace BelsaVo.Svg.Ds
         private static void 下载更新包(Action<string> callbackIfFail)
         {
             So.请求完成时自动关闭 = true;
-            So.Query获取更新包(Def.ProductKey, Application.ProductVersion, (BelsaVo.SuData.Pk获取更新包 rv) =>
+            So.Query获取更新包(Def.ProductKey, Application.ProductVersion, (SuData.Pk获取更新包 rv) =>
             {
                 var tempPath = Path.GetTempPath();
                 var file = Path.Combine(tempPath, Def.ProductKey + ".exe");

@@ -6,13 +6,15 @@ using System.Threading;
 using System.Windows.Forms;
 using BelsaVo;
 using BelsaVo.Svg;
-using Win32API;
+using BelsaVo.Wf;
+using BelsaVo.Net;
+using BelsaVo.Wj;
 using Aliyun.OSS;
 using BelsaVo.Svg.Ds;
 
 namespace BelsaVo.Svg.Ds
 {
-    public class SuData : BelsaVo.SuData, ISuData
+    public class SuData : BelsaVo.Wj.SuData, ISuData
     {
         static SuData So;
 
@@ -23,6 +25,21 @@ namespace BelsaVo.Svg.Ds
         public Action<int, int> 安装文件下载进度;
         public Action<int> 资源下载进度;
         const int 每次下载字节数 = 500000;
+        public Action<float> DisplayPercent;
+
+        public void Query获取资源列表Ht(string 资源list, Action<Pk获取资源列表Ht> callback, Action<string> callbackIfFail = null)
+        {
+            var q = PkElm.Load<TransferElm>("q获取资源列表Ht");
+            q.SetAttr("资源list", 资源list);
+            Query(q, rv => Gbl.Call(callback, rv.Convert<Pk获取资源列表Ht>()), callbackIfFail);
+        }
+
+        public class Pk获取资源列表Ht : PkElm
+        {
+            public Pk获取资源列表Ht(PkElm.Builder bb) : base(bb) { }
+            public PkList 列表 => AttrList("l列表");  // <资源 Rid="ba954041-3023-b5c2-9984.zip" Byte数="1745032" 文本="">
+            public byte[] 字节内容 => GetBinary("a字节内容");
+        }
 
         public static void 同步更新检测(PageMngBase page, string args, Action showWaiting)
         {
@@ -66,9 +83,9 @@ namespace BelsaVo.Svg.Ds
             callbackIfFail);
         }
 
-        public override void On正在下载资源Async(TransferPacket tp)
+        protected override void On正在下载资源Async(TransferPacket tp)
         {
-            Mts.Async(() =>
+            Mts.Invoke(() =>
             {
                 var parts = tp.SysMessage.Split(new char[] { '/' });
                 int count = int.Parse(parts[0]);
@@ -83,7 +100,7 @@ namespace BelsaVo.Svg.Ds
 
         void aliyunDownload_ReceiveData(int count)
         {
-            Mts.Async(() => 资源下载进度.Call(count));
+            Mts.Invoke(() => 资源下载进度.Call(count));
         }
 
         public void Run重定向(int resSize, Action callback, Action<string> callbackIfFail)
@@ -137,12 +154,12 @@ namespace BelsaVo.Svg.Ds
             {
                 if (res8.IsExist)
                 {
-                    Mts.AsyncIfRequired(() => 资源下载进度.Call(res8.Bytes));
+                    Mts.InvokeIfRequired(() => 资源下载进度.Call(res8.Bytes));
                     callbackIfSuccess();
                     return;
                 }
 
-                if (res8.Is关键资源)
+                if (res8.IsSgf || res8.IsSvg)
                 {
                     // 要解析文本，并下载嵌入资源
                     var item = new DownloadItem(this, res8);
@@ -158,7 +175,7 @@ namespace BelsaVo.Svg.Ds
                 rv =>
                 {
                     if (res8.Is文本)
-                        res8.WriteText(rv.文本内容);
+                        res8.WriteText(rv.文本内容.Name);
                     else
                         res8.WriteBytes(rv.字节内容);
                     资源下载进度.Call(res8.Bytes);
@@ -194,8 +211,8 @@ namespace BelsaVo.Svg.Ds
             {
                 Action cb = () =>
                     {
-                        if (Page?.Layer != null)
-                            Page.Layer.Visible = false;
+                        if (Page?.Loading != null)
+                            Page.Loading.Visible = false;
                         callback?.Invoke();
                     };
 
@@ -209,8 +226,8 @@ namespace BelsaVo.Svg.Ds
             {
                 Action cb = () =>
                     {
-                        if (Page?.Layer != null)
-                            Page.Layer.Visible = false;
+                        if (Page?.Loading != null)
+                            Page.Loading.Visible = false;
                         callback?.Invoke();
                     };
 
@@ -276,7 +293,7 @@ namespace BelsaVo.Svg.Ds
             {
                 foreach (var i in Embeds)
                 {
-                    if (i.Rid.Is关键资源)
+                    if (i.Rid.IsSgf || i.Rid.IsSvg)
                     {
                         i.Get未下载资源(未下载list);
                         continue;
@@ -290,9 +307,9 @@ namespace BelsaVo.Svg.Ds
                 Su.Query获取资源Ht((string)Rid,
                 rv =>
                 {
-                    文本内容 = rv.文本内容;
+                    文本内容 = rv.文本内容.Name;
 
-                    var list = Regex.MatchSgf不存在的资源(文本内容);
+                    var list = Regex.MatchSgf资源(文本内容).Where(r => !r.IsExist);
                     foreach (var rid in list)
                     {
                         Embeds.Add(new DownloadItem(this, rid));
@@ -307,9 +324,9 @@ namespace BelsaVo.Svg.Ds
                 Su.Query获取资源Ht((string)Rid,
                 rv =>
                 {
-                    文本内容 = rv.文本内容;
+                    文本内容 = rv.文本内容.Name;
 
-                    var list = Regex.MatchXml不存在的资源(文本内容);
+                    var list = Regex.MatchXml资源(文本内容).Where(r => !r.IsExist);
                     foreach (var rid in list)
                     {
                         Embeds.Add(new DownloadItem(this, rid));
@@ -379,7 +396,7 @@ namespace BelsaVo.Svg.Ds
                         if (!rid.Is文本)
                             rid.WriteBytes(rv.字节内容);
                         else
-                            rid.WriteText(rv.文本内容);
+                            rid.WriteText(rv.文本内容.Name);
                         callback?.Invoke();
 
                     }, cbFail);

@@ -175,13 +175,24 @@ namespace BelsaVo
     }
     public static class StrEx
     {
+        /// <summary>
+        /// 替换文本中的系统参数：{ProductKey}、{ProductName}、{ProductVersion}等 Def 的属性
+        /// </summary>
+        public static string 替换系统参数(string txt)
+        {
+            if (txt == null) return null;
+            foreach (var p in typeof(Def).GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public))
+                if (p.PropertyType == typeof(string) && txt.Contains("{" + p.Name + "}"))
+                    txt = txt.Replace("{" + p.Name + "}", (string)p.GetValue(null));
+            return txt;
+        }
         [System.Diagnostics.DebuggerNonUserCode]
         public static string Left(this string txt, int len)
         {
             return txt != null && txt.Length > len ? txt.Substring(0, len) : txt;
         }
         [System.Diagnostics.DebuggerNonUserCode]
-        public static string LeftMinus(this string txt, int minusCount)
+        public static string LeftMinus(this string txt, int minusCount = -1)
         {
             Gbl.Assert(minusCount <= 0);
             return txt == null ? txt : txt.Substring(0, txt.Length + minusCount);

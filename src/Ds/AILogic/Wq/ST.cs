@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace BelsaVo.Dortatix.Wq
+namespace BelsaVo.Sgf.Wq
 {
     public struct ST
     {

@@ -678,8 +678,8 @@ namespace BelsaVo
             {
                 switch (Prefix)
                 {
-                    case 'V': return RidRule_Sgf故事.GetSgfType(Left(Val, 2));
-                    case 'W': case 'X': case 'Y': return RidRule_Sgf棋类.GetSgfType(Left(Val, 2));
+                    case 'V': return RidRule_Sgf故事.GetSgfType(Val.Left(2));
+                    case 'W': case 'X': case 'Y': return RidRule_Sgf棋类.GetSgfType(Val.Left(2));
                     case 'D': return SgfType.W对局;
                     case 'E': return SgfType.X对局;
                     case 'F': return SgfType.Y对局;

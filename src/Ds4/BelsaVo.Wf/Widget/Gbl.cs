@@ -163,9 +163,14 @@ namespace BelsaVo.Wf
         }
 
         public static IconMng Icon { get; private set; }
+        public static void Initialise(System.Windows.Forms.Form mainForm, PageMng page)
+        {
+            Def.Log = page ?? ((IPage)mainForm).Page;
+            Initialise(mainForm);
+        }
         public static void Initialise(System.Windows.Forms.Form mainForm)
         {
-            Mts.InitAsForm(mainForm);
+            Mts.InitAsForm((Form)mainForm);
 
             Page = (PageMng)Def.Log;
 

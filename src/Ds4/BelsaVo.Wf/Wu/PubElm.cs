@@ -174,7 +174,7 @@ namespace BelsaVo.Wf
                 throw Gbl.Exception();
 
             var host = RediElm.GetHost(ns, ve);
-            var url = (Name + "&Tc=" + Attr("Gid")).ToUrlString();
+            var url = Str.ToUrlString(Name + "&Tc=" + Attr("Gid"));
             return host + "/" + ns + "Body.aspx?p=" + url;
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using BelsaVo.Svg.数值获取;
 namespace BelsaVo.Svg
 {
     /// <summary>
@@ -61,7 +60,7 @@ namespace BelsaVo.Svg
             else
                 Comp.V2 = new PointF(srcPoint.X + stepX * Duration, srcPoint.Y + stepY * Duration);
         }
-        public MoveManager(JvgElm comp, PointF obj, float duration, Action callback) : base(comp, duration, callback)
+        public MoveManager(JvgElm comp, PointF obj, float duration, Action callback = null) : base(comp, duration, callback)
         {
             srcPoint = comp.V2;
             objPoint = obj;
@@ -388,7 +387,7 @@ namespace BelsaVo.Svg
         /// <param name="runAngle"></param>
         /// <param name="duration"></param>
         /// <param name="callback"></param>
-        public RotateManager(JvgElm comp, float runAngle, float duration, Action callback)
+        public RotateManager(JvgElm comp, float runAngle, float duration, Action callback = null)
             : this(comp, comp.GetRotate(), runAngle, duration,callback)
         {}
         public RotateManager(JvgElm comp, float startAngle , float runAngle, float duration, Action callback)
@@ -473,7 +472,7 @@ namespace BelsaVo.Svg
     public class ScaleManager : ActionManagement, ISetDuration
     {
         public bool IsLoop;
-        public ScaleManager(JvgElm comp, float objScale, float duration, Action callback)
+        public ScaleManager(JvgElm comp, float objScale, float duration, Action callback = null)
             : base(comp, duration, callback)
         {
             beginScale = new PointF(Comp.ScaleX, Comp.ScaleY);

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO;
 
-using BelsaVo.Base;
 using BelsaVo.Net;
 using BelsaVo.Wf;
 
@@ -759,7 +758,7 @@ namespace BelsaVo.Wj
                             Worker_WaitAndDisplayMsg(queryResult);		//发送请求
                             lock (Contents)
                             {
-                                if (Contents.IndexOf(queryResult) == 0) Contents.Dequeue();
+                                if (Contents.Count > 0 && Contents.Peek() == queryResult) Contents.Dequeue();
                                 if (Contents.Count == 0) break;  // 循环 while(true)
 
                                 queryResult = Contents.Peek();
@@ -831,7 +830,7 @@ namespace BelsaVo.Wj
             {
                 if (Contents.Count == 0) return "没有请求";
                 else{
-                    Str ret = null;
+                    Str ret = "";
                     foreach (QueryResult q in Contents) ret.Join(q.SourcePacket.ToString());
                     return "正在请求：" + (string)ret;
                 }

@@ -29,7 +29,6 @@ namespace BelsaVo.Net
                     case 'o':
                     case 'p':
                     case 'q':
-                    case 's':
                         return true;
                     default:
                         return false;

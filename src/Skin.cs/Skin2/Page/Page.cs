@@ -1,7 +1,7 @@
 namespace BelsaVo.Wf
 {
     using Svg;
-    using Svg.JvgElm;
+    using System.Collections.Generic;
     using System;
     using System.Drawing;
     using System.Threading;
@@ -28,6 +28,21 @@ namespace BelsaVo.Wf
         { }
 
         public bool LoadBmpOnImageElm = true;
+
+        public ROOT ReadSvgRk<ROOT>(ResKey rk, Func<ROOT> creator) where ROOT : RootElm
+        {
+            var doc = new JvgDoc(this);
+            doc.LoadXml(GblRes2.ReadText(rk));
+            return Svg.JvgElm.Creator.NewRoot(doc, creator);
+        }
+        public RootElm ReadSvgRk(ResKey rk) => new JvgDoc(this, rk).Root;
+        public RootElm ReadSvgR8(Res8 r8)
+        {
+            var doc = new JvgDoc(this);
+            doc.LoadXml(r8.ReadText());
+            return Svg.JvgElm.Creator.NewRoot(doc);
+        }
+        public SndDoc Snd { get; } = new SndDoc();
 
         public PageMng(object owner, RediElm redi, CsxElm orgCsx)
             : base(new PageBuilder(owner, redi, orgCsx))
@@ -300,7 +315,7 @@ namespace BelsaVo.Wf
                 Add(null, c => new Item.Updatable(c, updatable));
             }
 
-            public void BindDoc(NoBackgroundPanel ctrl, JvgDoc doc)
+            public void Bind(Control ctrl, JvgDoc doc)
             {
                 Add(ctrl, c => new Item.JvgDoc(c, doc));
             }
@@ -346,7 +361,7 @@ namespace BelsaVo.Wf
 
             void IDisposable.Dispose()
             {
-                while (Items.Count > 0) Unbind(Items.FirstItem.Ctrl);
+                while (Items.Count > 0) Unbind(Items[0].Ctrl);
             }
 
             class CtrlItem : List<Item>
@@ -402,8 +417,8 @@ namespace BelsaVo.Wf
 
                 public class JvgDoc : Item
                 {
-                    public readonly Svg.JvgElm.JvgDoc Doc;
-                    public JvgDoc(CtrlItem owner, Svg.JvgElm.JvgDoc doc) : base(owner, doc)
+                    public readonly Svg.JvgDoc Doc;
+                    public JvgDoc(CtrlItem owner, Svg.JvgDoc doc) : base(owner, doc)
                     {
                         Doc = doc;
                         Svg.Cursor c = (Svg.Cursor)Owner.Owner.Page.Cursor;

@@ -1,4 +1,4 @@
-namespace BelsaVo.Wq
+namespace BelsaVo
 {
     /// <summary>
     /// 用于判定棋的结果

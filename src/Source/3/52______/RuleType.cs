@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-namespace BelsaVo.Wq
+namespace BelsaVo
 {
     /// <summary>
     /// 用于设置规则的类型

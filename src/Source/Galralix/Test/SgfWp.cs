@@ -1,4 +1,3 @@
-using Galralix.Properties;
 using System;
 
 namespace BelsaVo.Sgf.Wq

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace BelsaVo.Wf.Svg
+namespace BelsaVo
 {
     /// <summary>
     /// 文本对齐

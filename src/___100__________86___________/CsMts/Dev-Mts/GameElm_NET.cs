@@ -48,7 +48,7 @@ namespace BelsaVo.Wf
 
 				var scaleY2_ = scaleX * MaximizeScaleY;
 				if (scaleY > scaleY2_) {
-					loc.Y = Round((clientSize.Height - scaleY2_ * Height_Std) / 2);
+					loc.Y = Gbl.Round((clientSize.Height - scaleY2_ * Height_Std) / 2);
 					scaleY = scaleY2_;
 				}
 
@@ -61,7 +61,7 @@ namespace BelsaVo.Wf
 
 				var scaleX2_ = scaleY * MaximizeScaleX;
 				if (scaleX > scaleX2_) {
-					loc.X = Round((clientSize.Width - scaleX2_ * Width_Std) / 2);
+					loc.X = Gbl.Round((clientSize.Width - scaleX2_ * Width_Std) / 2);
 					scaleX = scaleX2_;
 				}
 			}
@@ -69,7 +69,7 @@ namespace BelsaVo.Wf
 				//精确重叠
 				scaleY = (float)clientSize.Height / Height_Std;
 				scaleX = scaleY;
-				loc.X = Round((clientSize.Width - scaleX * Width_Std) / 2);
+				loc.X = Gbl.Round((clientSize.Width - scaleX * Width_Std) / 2);
 			}
 			return loc;
 		}

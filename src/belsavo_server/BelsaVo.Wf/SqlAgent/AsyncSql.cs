@@ -143,7 +143,7 @@ namespace BelsaVo.Wf
         List<Res8> list = 取未存在的资源(rid);
         if (list.Count > 0)
         {
-          var ids = IEnumerableEx.Join(list, s => string.Format("'{0}'", SqlStr(s.ToString())), ",");
+          var ids = ExtendedMethods.Join(list, s => string.Format("'{0}'", SqlStr(s.ToString())), ",");
           var sql = "SELECT rid=Id FROM HtRes.dbo.Data WHERE Id IN (" + ids + ") FOR XML RAW";
           await RunPkList(sql);
         }

@@ -7,7 +7,7 @@ using BelsaVo.Wf;
 
 namespace BelsaVo.Svg
 {
-  public class JvgDoc : XmlDocument
+  public class JvgDoc : XmlDocument, IUpdate
   {
     NameCollection<Func<JvgElm>> TypeFactory;
 
@@ -34,6 +34,22 @@ namespace BelsaVo.Svg
     public Control BindingControl { get; set; }
 
     public bool InternalInvalidate = false;
+
+    public bool NeedRedraw { get; set; } = true;
+
+    void IUpdate.OnUpdate(float elapse)
+    {
+      if (Root == null) return;
+      Root.Update(elapse);
+      if (InternalInvalidate | ContentChanged) { InternalInvalidate = false; NeedRedraw = true; }
+    }
+
+    public void OnPaint(System.Drawing.Graphics g)
+    {
+      if (Root == null) return;
+      JvgElm.Gr = g;
+      Root.Draw();
+    }
 
     public bool ContentChanged
     {
@@ -74,7 +90,7 @@ namespace BelsaVo.Svg
     public XmlElement CreateBuilder(ElmBuilder eb)
     {
       var r = CreateElement(eb.Name);
-      foreach (var att in eb.Keys)
+      foreach (string att in eb.Keys)
         r.SetAttribute(att, eb[att]);
       return r;
     }
@@ -93,7 +109,7 @@ namespace BelsaVo.Svg
 
     public virtual void OnClick(JvgElm elm)
     {
-      var ei = elm as Wf.IClick;
+      var ei = elm as IClick;
       if (ei != null)
       {
         ei.OnClick();
@@ -103,32 +119,32 @@ namespace BelsaVo.Svg
 
     public virtual void OnMouseEnter(JvgElm elm)
     {
-      if (elm is Wf.IClick)
+      if (elm is IClick)
         Page.Cursor.SetHand();
-      var ei = elm as Wf.IButton;
+      var ei = elm as IButton;
       if (ei != null && ei.BtnStatus.NotIn(BtnState.Disabled, BtnState.Checked)) ei.BtnStatus = BtnState.MouseOn;
       elm.OnMouseEnter();
     }
 
     public virtual void OnMouseLeave(JvgElm elm)
     {
-      if (elm is Wf.IClick)
+      if (elm is IClick)
         Page.Cursor.SetDefault();
-      var ei = elm as Wf.IButton;
+      var ei = elm as IButton;
       if (ei != null && ei.BtnStatus.NotIn(BtnState.Disabled, BtnState.Checked)) ei.BtnStatus = BtnState.Normal;
       elm.OnMouseLeave();
     }
 
     public virtual void OnMouseDown(JvgElm elm)
     {
-      var ei = elm as Wf.IButton;
+      var ei = elm as IButton;
       if (ei != null && ei.BtnStatus.NotIn(BtnState.Disabled, BtnState.Checked)) ei.BtnStatus = BtnState.MouseDown;
       elm.OnMouseDown();
     }
 
     public virtual void OnMouseUp(JvgElm elm)
     {
-      var ei = elm as Wf.IButton;
+      var ei = elm as IButton;
       if (ei != null && ei.BtnStatus.NotIn(BtnState.Disabled, BtnState.Checked)) ei.BtnStatus = BtnState.MouseOn;
       elm.OnMouseUp();
     }

@@ -1,6 +1,6 @@
-using BelsaVo.Wj.SuData;
+using static BelsaVo.Wj.SuData;
 using BelsaVo.Wf;
-using BelsaVo.Wj.ClientSocket;
+using static BelsaVo.Wj.ClientSocket;
 
 namespace BelsaVo.Svg.Ds
 {

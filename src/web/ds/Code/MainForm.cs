@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Threading;
 using BelsaVo.Wf;
-using GblRes2;
+using static BelsaVo.GblRes2;
 using System.Windows.Forms;
-using BelsaVo.Wj.ClientSocket;
+using static BelsaVo.Wj.ClientSocket;
 using System.Runtime.InteropServices;
 using System.Drawing;
 
@@ -145,7 +145,7 @@ namespace BelsaVo.Svg.Ds
               return;
             }
           }
-          SetClassLong(this.Handle, GCL_STYLE, GetClassLong(this.Handle, GCL_STYLE) | CS_DropSHADOW);
+          if (Environment.OSVersion.Platform == PlatformID.Win32NT) SetClassLong(this.Handle, GCL_STYLE, GetClassLong(this.Handle, GCL_STYLE) | CS_DropSHADOW);
           Page.Animator.Bind(noBackgroundPanel1, Doc);
           Root.z标题.Text = Gbl.MainTitle;
           Root.z关闭.Clicked += btn => Close();
@@ -193,7 +193,7 @@ namespace BelsaVo.Svg.Ds
             }
           }
         }
-        SetClassLong(this.Handle, GCL_STYLE, GetClassLong(this.Handle, GCL_STYLE) | CS_DropSHADOW);
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT) SetClassLong(this.Handle, GCL_STYLE, GetClassLong(this.Handle, GCL_STYLE) | CS_DropSHADOW);
         Page.Animator.Bind(noBackgroundPanel1, Doc);
         Root.z标题.Text = Gbl.MainTitle;
         Root.z关闭.Clicked += btn => Close();

@@ -1,4 +1,4 @@
-using BelsaVo.Wj.SuData;
+using static BelsaVo.Wj.SuData;
 using BelsaVo.Wf;
 
 namespace BelsaVo.Svg.Ds

@@ -2,13 +2,10 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
-using BelsaVo.Svg.数值获取;
-using BelsaVo.Base;
 using BelsaVo.Wf;
 using BelsaVo.Svg.Ds;
-using BelsaVo.Wf.页;
-using BelsaVo.Wf.SvgElm;
-using BelsaVo.Wf.脚本;
+using BelsaVo.Net;
+using QRCoder;
 
 namespace BelsaVo.Svg.Ds
 {
@@ -180,46 +177,31 @@ namespace BelsaVo.Svg.Ds
         /// <returns>图形对象</returns>
         public System.Drawing.Image Get_Image()
         {
-            ThoughtWorks.QRCode.Codec.QRCodeEncoder qrCodeEncoder = new ThoughtWorks.QRCode.Codec.QRCodeEncoder();
-            // 编码方式(注意：BYTE能支持中文，ALPHA_NUMERIC扫描出来的都是数字)
+            // 编码方式由 QRCoder 按内容选择(BYTE能支持中文)
             switch (Encodeing)
             {
                 case TYPE2D.Byte:   //字符 开销太大
-                    qrCodeEncoder.QRCodeEncodeMode = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ENCODE_MODE.BYTE;
-                    break;
                 case TYPE2D.AlphaNumeric:   //网址
-                    qrCodeEncoder.QRCodeEncodeMode = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ENCODE_MODE.ALPHA_NUMERIC;
-                    break;
                 case TYPE2D.Numeric:
-                    qrCodeEncoder.QRCodeEncodeMode = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ENCODE_MODE.NUMERIC;
                     break;
                 default:
                     throw new Exception("条码类型输入错误");
             }
-            // 大小(值越大生成的二维码图片像素越高)
-            qrCodeEncoder.QRCodeScale = barCodeSize;
-            //版本(注意：设置为0          主要是为了获得最佳的二维码图 片需要,视字符串长度自动变化.恩)
-            qrCodeEncoder.QRCodeVersion = codeVersion;
             // 错误效验、错误更正(有4个等级)
+            QRCodeGenerator.ECCLevel ecc;
             switch (ErrorCorrect)
             {
-                case ErrorType.H:
-                    qrCodeEncoder.QRCodeErrorCorrect = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ERROR_CORRECTION.H;
-                    break;
-                case ErrorType.L:
-                    qrCodeEncoder.QRCodeErrorCorrect = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ERROR_CORRECTION.L;
-                    break;
-                case ErrorType.M:
-                    qrCodeEncoder.QRCodeErrorCorrect = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ERROR_CORRECTION.M;
-                    break;
-                case ErrorType.Q:
-                    qrCodeEncoder.QRCodeErrorCorrect = ThoughtWorks.QRCode.Codec.QRCodeEncoder.ERROR_CORRECTION.Q;
-                    break;
+                case ErrorType.H: ecc = QRCodeGenerator.ECCLevel.H; break;
+                case ErrorType.L: ecc = QRCodeGenerator.ECCLevel.L; break;
+                case ErrorType.M: ecc = QRCodeGenerator.ECCLevel.M; break;
+                case ErrorType.Q: ecc = QRCodeGenerator.ECCLevel.Q; break;
                 default:
                     throw new Exception("条码验证类型输入错误!");
             }
-            // 生成二维码图片	
-            return qrCodeEncoder.Encode(strTm);
+            //版本(设置为0时视字符串长度自动变化)
+            var data = new QRCodeGenerator().CreateQrCode(strTm, ecc, false, false, QRCodeGenerator.EciMode.Utf8, codeVersion == 0 ? -1 : codeVersion);
+            // 大小(值越大生成的二维码图片像素越高)
+            return new QRCode(data).GetGraphic(barCodeSize);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace BelsaVo.Wf
             //redi.Ve，等于-1或0是没有分站（即登录），否则是分站（默认空）。
             var host = RediElm.GetHost(ns, redi.Ve.In("-1", "0") ? "0" : "");
             var url = aho();
-            return host + "/" + ns + "Body.aspx?p=" + url.ToUrlString();
+            return host + "/" + ns + "Body.aspx?p=" + Str.ToUrlString(url);
 
             string aho()
             {

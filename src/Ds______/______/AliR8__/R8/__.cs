@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 
 using Microsoft.Win32;
+using BelsaVo.Wf;
 
 
 
@@ -65,9 +66,10 @@ namespace BelsaVo {
 		#region ResConfigElm
 
 		public class ResConfigElm : PkElm {
-			protected override PkElm BuildSub(string name) {
-				if (name == "Prefix")
-					return new PrefixElm();
+			public ResConfigElm(Builder bb) : base(bb) { }
+			protected override PkElm BuildSub(SubBuilder bb) {
+				if (bb.Name == "Prefix")
+					return new PrefixElm(bb);
 
 				return null;
 			}
@@ -79,15 +81,17 @@ namespace BelsaVo {
 		}
 
 		public class PrefixElm : PkElm {
-			protected override PkElm BuildSub(string name) {
-				if (name == "Data")
-					return new DataElm();
+			public PrefixElm(Builder bb) : base(bb) { }
+			protected override PkElm BuildSub(SubBuilder bb) {
+				if (bb.Name == "Data")
+					return new DataElm(bb);
 
 				return null;
 			}
 		}
 
 		public class DataElm : RootElm<DataElm> {
+			public DataElm(Builder bb) : base(bb) { }
 			public string Prefix { get { return Parent.Name; } }
 			public Res8 Rid { get { return (Res8)Attr("Rid"); } }
 			public ResKey Rk { get { return Prefix + "." + Name; } }
@@ -115,7 +119,7 @@ namespace BelsaVo {
 			var names = asm.GetManifestResourceNames().Where(s => s.StartsWith(prefix) && s.EndsWith(".xml"));
 			foreach (var n in names) {
 				var ms = asm.GetManifestResourceStream(n);
-				var node = PkElm.LoadStream<ResElm>(ms, null);
+				var node = PkElm.Load<ResElm>(ms);
 				foreach (ResElm r in node) {
 					if (r.NodeName != "Part")
 						GlobalItems.Add(r);

@@ -5,11 +5,10 @@ namespace BelsaVo.Wf
 {
 	public class HiPerformenceCounter
 	{
-		[DllImport("Kernel32.dll")]
-		extern static bool QueryPerformanceCounter(out long lpPerformanceCount);
+		// 用 Stopwatch 代替 Kernel32 的计数器（Mono 下没有 Kernel32.dll）
+		static bool QueryPerformanceCounter(out long lpPerformanceCount) { lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp(); return true; }
 
-		[DllImport("kernel32.dll")]
-		public extern static void Sleep(uint ms);
+		public static void Sleep(uint ms) => System.Threading.Thread.Sleep((int)ms);
 
 		static double freqDouble;
 		static HiPerformenceCounter()
@@ -33,8 +32,7 @@ namespace BelsaVo.Wf
 
 		long LastTick = 0;
 
-		[DllImport("Kernel32.dll")]
-		extern static bool QueryPerformanceFrequency(out long lpFrequency);
+		static bool QueryPerformanceFrequency(out long lpFrequency) { lpFrequency = System.Diagnostics.Stopwatch.Frequency; return true; }
 
 		private HiPerformenceCounter()
 		{

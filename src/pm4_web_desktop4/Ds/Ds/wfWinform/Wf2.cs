@@ -2,12 +2,13 @@ namespace BelsaVo.Wf {
     using System;
     using System.Collections.Generic;
     using System.Drawing;
+    using System.IO;
     using System.Threading.Tasks;
 
     public abstract class PageMngBase : RediMng, IPageLog, ILog, IUiLog, IAutoDownload {
         #region 日志管理
         public void SetMessageUI(ILog ui) => MessageUI = ui;
-        public ILog MessageUI { get; private set; } = Def.Log;
+        public ILog MessageUI { get; set; } = Def.Log;
         public void Debug(string msg) { }
         public void Prompt(string msg) { PromptOccur?.Invoke(msg); MessageUI.Prompt(msg); }
         public void Error(string msg) { ErrorOccur?.Invoke(msg); MessageUI.Error(msg); }
@@ -50,6 +51,13 @@ namespace BelsaVo.Wf {
         public Bitmap ReadBitmap(ResKey rk) {
             if (ResBitmaps[(string)rk] is Bitmap rt) return rt;
             ResBitmaps[(string)rk] = rt = rk.ReadBitmap();
+            return rt;
+        }
+
+        public Bitmap ReadBitmap(Res8 r8) {
+            if (ResBitmaps[(string)r8] is Bitmap rt) return rt;
+            if (!File.Exists(r8.FullPath)) return null;
+            ResBitmaps[(string)r8] = rt = (Bitmap)Image.FromFile(r8.FullPath);
             return rt;
         }
 

@@ -1,6 +1,7 @@
 namespace BelsaVo.Net
 {
     using BelsaVo.Wf;
+    using BelsaVo.Wj;
     using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
@@ -623,11 +624,11 @@ namespace BelsaVo.Net
         {
         }
         
-        public override void OnPacketReceived(TransferElm rv)
+        public override void OnPacketReceived(PkElm rv)
         {
             base.OnPacketReceived(rv);
 
-            switch (rv.Cmd)
+            switch (((TransferElm)rv).Cmd)
             {
                 #region 推送消息
 

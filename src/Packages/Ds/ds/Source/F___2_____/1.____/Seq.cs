@@ -134,7 +134,9 @@ namespace BelsaVo.Sgf
                         if (ha != null && ha.Vals[0].ToInt(0) > 1) return ColorType.白;
                         return Val("PL").In("W", "w") ? ColorType.白 : ColorType.黑;
                     case "中象": return Xq.FenHelper.Is黑先(Root.Prop<SgfFen>()) ? ColorType.黑 : ColorType.白;
+#if YQ_ENGINE // 国象需要缺失的国象引擎
                     case "国象": return Yq.FenHelper.Is黑先(Root.Prop<SgfFen>()) ? ColorType.黑 : ColorType.白;
+#endif
                     default: throw Gbl.Exception();
                 }
             }
@@ -209,12 +211,12 @@ namespace BelsaVo.Sgf
             {
                 var snd = node.Prop<SgfSnd>();
                 if (snd != null)
-                    yield return snd.Res;
+                    yield return snd.Val;
 
                 var idiom = node.Prop<SgfIdiom>();
-                if (idiom != null && idiom.Sgf != null)
+                if (idiom != null)
                 {
-                    foreach (var res in idiom.Sgf.EnumResources)
+                    foreach (var res in new[] { idiom.Snd1, idiom.Snd2, idiom.Pic1, idiom.Pic2 }.Where(r => r != null))
                         yield return res;
                 }
 
@@ -223,17 +225,17 @@ namespace BelsaVo.Sgf
                 {
                     foreach (var prop in pic.Sprites)
                     {
-                        if (prop.Key == "JVG")
-                            yield return prop.Vals[0];
+                        if (prop.Name == "JVG")
+                            yield return prop.Rid;
                     }
                 }
 
-                var cur = node.Prop<SgfProp>(n => n.Key == "CUR");
+                var cur = node.Prop("CUR") as SgfMulti;
                 if (cur != null)
                 {
                     foreach (var next in node.Nexts)
                     {
-                        if (next.Prop<SgfCur>() != null)
+                        if (next.Prop("CUR") != null)
                         {
                             var v = cur.Vals.Count >= 5 ? cur.Vals[4] : "5|3";
                             var vv = v.Split('|');

@@ -1,0 +1,9 @@
+namespace BelsaVo
+{
+    public interface ILog
+    {
+        void Debug(string msg);
+        void Prompt(string msg);
+        void Error(string msg);
+    }
+}

@@ -1,0 +1,10 @@
+namespace BelsaVo
+{
+    /// <summary>
+    /// 每帧更新
+    /// </summary>
+    public interface IUpdate
+    {
+        void OnUpdate(float elapse);
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using BelsaVo;
+using Xunit;
+
+namespace Ds.Tests
+{
+    public class ResourceChainTests
+    {
+        [Fact]
+        public void UiKeyOfResConfigResolvesToItsRes8FileInCommon8()
+        {
+            Def.ProductKey = "Ds";
+            var data = GblRes2.ResRoot.FindData("UI.Layout");
+            Assert.Equal("J0000001", (string)data.Rid);
+            Assert.Equal(Path.Combine(Def.Common8Path, "J0000001.jvg"), data.FullPath);
+
+            File.WriteAllText(data.FullPath, "<svg viewBox=\"0,0,720,500\"/>");
+            Assert.Equal("<svg viewBox=\"0,0,720,500\"/>", GblRes2.ReadText("UI.Layout"));
+            Assert.Null(GblRes2.ResRoot.FindData("UI.没有"));
+        }
+
+        [Theory]
+        [InlineData("L0000001", "png")]
+        [InlineData("J0000001", "jvg")]
+        [InlineData("A0000001", "xml")]
+        [InlineData("Z0000001", "zip")]
+        public void Res8FileExtensionFollowsTheTypeLetter(string rid, string ext)
+            => Assert.Equal(ext, ((Res8)rid).FileExt);
+    }
+
+    public class GblTests
+    {
+        [Fact]
+        public void Base60DigitsRoundTripAndRejectOthers()
+        {
+            for (int i = 0; i < 60; i++) Assert.Equal(i, Gbl.GetN60(Gbl.SetN60(i)));
+            Assert.Throws<Exception>(() => Gbl.SetN60(60));
+            Assert.Throws<Exception>(() => Gbl.GetN60('#'));
+        }
+
+        [Fact]
+        public void UnZipReadsGzipAndTheFirstFileOfAZip()
+        {
+            var data = Encoding.UTF8.GetBytes("丹朱");
+            var gz = new MemoryStream();
+            using (var z = new GZipStream(gz, CompressionMode.Compress)) z.Write(data, 0, data.Length);
+            Assert.Equal(data, Gbl.UnZip(gz.ToArray()));
+
+            var zip = new MemoryStream();
+            using (var a = new ZipArchive(zip, ZipArchiveMode.Create))
+            using (var s = a.CreateEntry("Ds.exe").Open()) s.Write(data, 0, data.Length);
+            Assert.Equal(data, Gbl.UnZip(zip.ToArray()));
+        }
+
+        [Fact]
+        public void SwitchPicksTheMatchingCaseTheDefaultOrThrows()
+        {
+            Assert.Equal("1", "胜".Switch("胜=>1", "负=>0", "0.5"));
+            Assert.Equal("0.5", "和".Switch("胜=>1", "负=>0", "0.5"));
+            Assert.Throws<Exception>(() => "Vx".Switch("Ve=>a", "throw"));
+        }
+    }
+}
