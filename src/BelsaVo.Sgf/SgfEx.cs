@@ -544,18 +544,14 @@ namespace BelsaVo.Sgf
 
             SgfWp seqW = seq as SgfWp;
             SgfXp seqX = seq as SgfXp;
-#if YQ_ENGINE
             SgfYp seqY = seq as SgfYp;
-#endif
 
             #endregion  //Locals
 
             if (seqW != null) return CreateThumbnailBitmapW(seqW);
 
-#if XQ_STONEBOARD && YQ_ENGINE
             if (seqX != null) return CreateThumbnailBitmapX(seqX.Root.Fen);
             if (seqY != null) return CreateThumbnailBitmapY(seqY.Root.Fen);
-#endif
 
             throw Gbl.Exception();
         }
@@ -651,12 +647,11 @@ namespace BelsaVo.Sgf
         }
 
 
-#if XQ_STONEBOARD && YQ_ENGINE // 需要缺失的 Xq.StoneBoard、国象引擎（Yq.ST/StoneBoard/SgfYp）与 Gbl.Page
         static void InitThumbnailsX()
         {
             ThumbnailsX = new NameCollection<Bitmap>();
             foreach (string pn in Xq.ST.ChessNames)
-                ThumbnailsX.Add(pn, Gbl.Page.Res.ReadBmp("XqMisc." + pn));
+                ThumbnailsX.Add(pn, Wf.Gbl.Page.ReadBitmap((ResKey)("XqMisc." + pn)));
         }
 
         public static Bitmap CreateThumbnailBitmapX(string fen)
@@ -735,7 +730,7 @@ namespace BelsaVo.Sgf
         {
             ThumbnailsY = new NameCollection<Bitmap>();
             foreach (string pn in BelsaVo.Sgf.Yq.ST.ChessNames)
-                ThumbnailsY.Add(pn, Gbl.Page.Res.ReadBmp("YqMisc." + pn));
+                ThumbnailsY.Add(pn, Wf.Gbl.Page.ReadBitmap((ResKey)("YqMisc." + pn)));
         }
 
         public static Bitmap CreateThumbnailBitmapY(string fen)
@@ -796,7 +791,6 @@ namespace BelsaVo.Sgf
             }
             g.DrawRectangle(Pens.Blue, 0, 0, 8 * box - 1, 8 * box - 1);
         }
-#endif
 
 
         #endregion  //缩略图

@@ -9,7 +9,9 @@ namespace BelsaVo.Net
 {
     public abstract class SocketBase : Component
     {
-        public static string DzMainUrl { get; set; } = "server03.example";
+        /// <summary>服务器主机：程序 .config 的 appSettings["DzMainUrl"]（一处设置），没有设置时为代码中的主机名</summary>
+        public static string Host(string name) => System.Configuration.ConfigurationManager.AppSettings["DzMainUrl"] ?? name;
+        public static string DzMainUrl { get; set; } = Host("server03.example");
 
         ILog messageUI;
         public ILog MessageUI

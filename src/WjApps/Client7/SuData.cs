@@ -40,7 +40,7 @@ namespace BelsaVo.Wj
         static SuData()
         {
             Su_Reserve_DnsList = new Dict<int>();
-            Su_Reserve_DnsList.Add("server01.example", 160); // 路由服务器
+            Su_Reserve_DnsList.Add(SocketBase.Host("server01.example"), 160); // 路由服务器
         }
         protected override Dict<int> Reserve_DnsList { get { return Su_Reserve_DnsList; } }
 

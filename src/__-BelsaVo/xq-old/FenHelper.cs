@@ -56,7 +56,7 @@ namespace BelsaVo.Sgf.Xq
             return fenText.Split(' ', '\t', '\n').First();
         }
 
-        public static string Create第一段文字(BoardBase bd)
+        public static string Create第一段文字(StoneBoard bd)
         {
             int nSpace = 0;
             string result = null;
@@ -89,7 +89,7 @@ namespace BelsaVo.Sgf.Xq
             }
             return result;
         }
-        public static string CreateFrom(BoardBase bd, string rest = " w - - 0 1")
+        public static string CreateFrom(StoneBoard bd, string rest = " w - - 0 1")
         {
             string s = Create第一段文字(bd);
             if (s == DefaultBoard) return null;
@@ -97,7 +97,7 @@ namespace BelsaVo.Sgf.Xq
         }
 
 
-        public static bool IsDefaultPosition(BoardBase bd)
+        public static bool IsDefaultPosition(StoneBoard bd)
         {
             string[] ws = DefaultBoard.Split(' ', '\t', '\n');
             string s = ws[0];

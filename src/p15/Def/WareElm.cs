@@ -4,6 +4,7 @@ using System.Linq;
 namespace BelsaVo 
 { 
 public class WareElm : RootElm<WareElm>{
+	public WareElm(Builder bb) : base(bb) { }
 	/// <summary>
 	/// 【静】由sgf文本构建文档物件。
 	/// </summary>
@@ -369,7 +370,7 @@ public class WareElm : RootElm<WareElm>{
 
 	public string Get描述Xml()
 	{
-		WareElm x = WareElm.LoadXml( OuterXml.Replace("<Ware","<Ms") );
+		WareElm x = WareElm.Load( OuterXml.Replace("<Ware","<Ms") );
 		x.SetAttr("名称", null);
 		x.SetAttr("编号", null);
 		x.SetAttr("Rid", null);

@@ -482,6 +482,30 @@ namespace BelsaVo
             return r.GetRID(content);
         }
 
+        /// <summary>Sgf 内容（题目、局面、课件、棋谱、复盘、故事类）的 RID：首字母为项目（W 围棋、X 中象、Y 国象，
+        /// 故事类为 V），第 2 位为内容分类（SgfTypes 中的序号），其后 4 位 Hash、2 位长度。</summary>
+        public static Res8 MakeSgfRID(string sgf)
+        {
+            var type = BelsaVo.Sgf.SgfEx.检测类型(sgf);
+            if (type == SgfType.Unknown) throw Gbl.Exception("不可识别的Sgf内容！");
+            var resType = type.Is故事内容() ? Type.Sgf故事 : type.Is围棋内容() ? Type.Sgf围棋 : type.Is中象内容() ? Type.Sgf中象 : Type.Sgf国象;
+            string rid = MakeRID(resType, sgf);
+            return rid.Substring(0, 1) + SetN60(Array.IndexOf(SgfTypes, type)) + rid.Substring(2);
+        }
+
+        /// <summary>对局 Sgf 的 RID：D 围棋、E 中象、F 国象。</summary>
+        public static Res8 MakeSgfRID对局(string sgf)
+        {
+            var type = BelsaVo.Sgf.SgfEx.检测类型(sgf);
+            if (type.Is围棋内容()) return MakeRID(Type.Sgf对局D, sgf);
+            if (type.Is中象内容()) return MakeRID(Type.Sgf对局E, sgf);
+            if (type.Is国象内容()) return MakeRID(Type.Sgf对局F, sgf);
+            throw Gbl.Exception("不可识别的对局Sgf内容！");
+        }
+
+        /// <summary>Sgf RID 第 2 位所表示的内容分类</summary>
+        static readonly SgfType[] SgfTypes = (SgfType[])Enum.GetValues(typeof(SgfType));
+
         public static Res8 FromFile(string path, bool writeToCommon8 = false)
         {
             var t = GetTypeFromFileExt(path);

@@ -72,7 +72,7 @@ namespace BelsaVo.Wf
         }
         public static string Initialize_确认丹朱网络状态()
         {
-            Is外网连接 = Initialize_检测网络状态("server03.example");
+            Is外网连接 = Initialize_检测网络状态(BelsaVo.Net.SocketBase.DzMainUrl);
             if (Is外网连接) return null;
             if (Initialize_检测网络状态("www.qq.com"))
                 return "很抱歉！你的电脑目前无法连接到丹朱网络，请稍后再重新尝试，谢谢！";

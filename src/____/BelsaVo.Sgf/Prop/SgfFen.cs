@@ -13,9 +13,7 @@ namespace BelsaVo.Sgf {
     }
     public class YqFen : SgfFen {
         public override void CheckValid() {
-#if YQ_ENGINE // 国象 FenHelper 需要缺失的国象引擎
             Yq.FenHelper.CheckValid(Val);
-#endif
         }
     }
 }

@@ -42,7 +42,8 @@ namespace BelsaVo.Svg.Ds
     protected override void DrawProcess(float percent)
     {
       var ie = g进度条.ById<ImageElm>("进度");
-      ie.Width = g进度条.ById<ImageElm>("背景").Width * percent;
+      ie.Visible = percent > 0;
+      if (percent > 0) ie.Width = g进度条.ById<ImageElm>("背景").Width * percent;
       g进度条.ById<TextElm>("进度文本").Text = (int)(percent * 100) + "%";
     }
   }

@@ -41,7 +41,7 @@ namespace BelsaVo.Sgf.Yq
             MovePosS mp = Move2MovePos(m);
             m.PgnText = PgnUtil.GetPGNMoveFromMove(this, mp, true);
 
-            m.Result = DoMove(mp);
+            m.Result = (MoveResultType)DoMove(mp);
             return m;
         }
 

@@ -134,9 +134,7 @@ namespace BelsaVo.Sgf
                         if (ha != null && ha.Vals[0].ToInt(0) > 1) return ColorType.白;
                         return Val("PL").In("W", "w") ? ColorType.白 : ColorType.黑;
                     case "中象": return Xq.FenHelper.Is黑先(Root.Prop<SgfFen>()) ? ColorType.黑 : ColorType.白;
-#if YQ_ENGINE // 国象需要缺失的国象引擎
                     case "国象": return Yq.FenHelper.Is黑先(Root.Prop<SgfFen>()) ? ColorType.黑 : ColorType.白;
-#endif
                     default: throw Gbl.Exception();
                 }
             }

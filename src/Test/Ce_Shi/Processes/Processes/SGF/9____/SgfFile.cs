@@ -112,11 +112,9 @@ namespace BelsaVo.Sgf
                 case SgfType.X局面: return new Xq.SgfXp();
                 case SgfType.X课件: return new Xq.SgfXc();
 
-#if YQ_ENGINE // SgfYp/SgfYc 缺失（国象）
                 case SgfType.Y题目: return new Yq.SgfYp();
                 case SgfType.Y局面: return new Yq.SgfYp();
                 case SgfType.Y课件: return new Yq.SgfYc();
-#endif
                 default: throw Gbl.Exception("未支持的类型：" + type.ToString());
             }
         }

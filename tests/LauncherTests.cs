@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BelsaVo;
+using BelsaVo.Svg;
+using BelsaVo.Svg.Ds;
+using BelsaVo.Wf;
+using Xunit;
+
+namespace Ds.Tests
+{
+    /// <summary>
+    /// 启动器：布局、选项卡、网络失败路径（资源由 res/Common8 复制到 Common8）
+    /// </summary>
+    public class LauncherTests
+    {
+        static LauncherTests()
+        {
+            var src = Path.Combine(Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location), "Common8");
+            BelsaVo.Def.ProductKey = "Ds";
+            Directory.CreateDirectory(BelsaVo.Def.Common8Path);
+            foreach (var f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(BelsaVo.Def.Common8Path, Path.GetFileName(f)), true);
+        }
+
+        static T Get<T>(MainForm f, string name)
+            => (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
+        static PropertyInfo CurrTab => typeof(MainForm).GetProperty("CurrTab", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        [Fact]
+        public void TabsReplaceThePageWithItsProductTiles()
+        {
+            using (var f = new MainForm(new string[0]))
+            {
+                var doc = Get<JvgDoc>(f, "Doc");
+                var layout = (LayoutElm)doc.Root;
+                CurrTab.SetValue(f, layout.z选项卡_首页);
+                Assert.IsType<WnElm>(layout.ById("首页.Wn"));
+                Assert.Equal("立即下载", layout.ById<ProductElm>("首页.Wn").功能按钮.Status);
+
+                CurrTab.SetValue(f, layout.z选项卡_围棋);
+                Assert.Equal(BtnState.Checked, layout.z选项卡_围棋.BtnStatus);
+                Assert.Equal(BtnState.Normal, layout.z选项卡_首页.BtnStatus);
+                Assert.Empty(layout.ById("首页"));
+                var tiles = layout.ById("围棋").OfType<ProductElm>().ToList();
+                Assert.Equal(new[] { "Wj1", "Wj2", "Wj3", "Wj4", "Wj5", "Wj6", "Wj1A", "Wj1B" }, tiles.Select(t => t.ProductKey));
+                Assert.All(tiles, t => Assert.Equal("立即下载", t.功能按钮.Status));
+
+                CurrTab.SetValue(f, layout.z选项卡_中象);
+                Assert.Equal(new[] { "Xj1", "Xj2" }, layout.ById("中象").OfType<ProductElm>().Select(t => t.ProductKey));
+            }
+        }
+
+        [Fact]
+        public void WithoutNetworkTheMainWindowShowsTheFailureMessage()
+        {
+            using (var f = new MainForm(new string[0]))
+            {
+                f.Show();
+                var tb = Get<DisplayBox>(f, "tb信息");
+                for (int i = 0; i < 200 && !tb.Visible; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                Assert.True(tb.Visible);
+                Assert.Contains("很抱歉，程序连接网络失败！", tb.Text);
+                Assert.Equal(new System.Drawing.Size(720, 500), f.ClientSize);
+            }
+        }
+    }
+}
