@@ -12,13 +12,11 @@ namespace Ds.Tests
         [Fact]
         public void UiKeyOfResConfigResolvesToItsRes8FileInCommon8()
         {
-            Def.ProductKey = "Ds";
+            Common8.Install();
             var data = GblRes2.ResRoot.FindData("UI.Layout");
             Assert.Equal("J0000001", (string)data.Rid);
             Assert.Equal(Path.Combine(Def.Common8Path, "J0000001.jvg"), data.FullPath);
-
-            File.WriteAllText(data.FullPath, "<svg viewBox=\"0,0,720,500\"/>");
-            Assert.Equal("<svg viewBox=\"0,0,720,500\"/>", GblRes2.ReadText("UI.Layout"));
+            Assert.StartsWith("<svg viewBox=\"0,0,720,500\">", GblRes2.ReadText("UI.Layout"));
             Assert.Null(GblRes2.ResRoot.FindData("UI.没有"));
         }
 
@@ -29,6 +27,26 @@ namespace Ds.Tests
         [InlineData("Z0000001", "zip")]
         public void Res8FileExtensionFollowsTheTypeLetter(string rid, string ext)
             => Assert.Equal(ext, ((Res8)rid).FileExt);
+    }
+
+    /// <summary>
+    /// 把随程序发行的资源（res/Common8，复制在测试目录的 Common8 下）放进程序的 Common8 文件夹
+    /// </summary>
+    static class Common8
+    {
+        static bool installed;
+        public static void Install()
+        {
+            lock (typeof(Common8))
+            {
+                Def.ProductKey = "Ds";
+                if (installed) return;
+                var src = Path.Combine(Path.GetDirectoryName(typeof(Common8).Assembly.Location), "Common8");
+                Directory.CreateDirectory(Def.Common8Path);
+                foreach (var f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(Def.Common8Path, Path.GetFileName(f)), true);
+                installed = true;
+            }
+        }
     }
 
     public class GblTests

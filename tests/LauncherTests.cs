@@ -6,23 +6,14 @@ using System.Windows.Forms;
 using BelsaVo;
 using BelsaVo.Svg;
 using BelsaVo.Svg.Ds;
-using BelsaVo.Wf;
+
 using Xunit;
 
 namespace Ds.Tests
 {
-    /// <summary>
-    /// 启动器：布局、选项卡、网络失败路径（资源由 res/Common8 复制到 Common8）
-    /// </summary>
     public class LauncherTests
     {
-        static LauncherTests()
-        {
-            var src = Path.Combine(Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location), "Common8");
-            BelsaVo.Def.ProductKey = "Ds";
-            Directory.CreateDirectory(BelsaVo.Def.Common8Path);
-            foreach (var f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(BelsaVo.Def.Common8Path, Path.GetFileName(f)), true);
-        }
+        public LauncherTests() { Common8.Install(); }
 
         static T Get<T>(MainForm f, string name)
             => (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
@@ -40,8 +31,8 @@ namespace Ds.Tests
                 Assert.Equal("立即下载", layout.ById<ProductElm>("首页.Wn").功能按钮.Status);
 
                 CurrTab.SetValue(f, layout.z选项卡_围棋);
-                Assert.Equal(BtnState.Checked, layout.z选项卡_围棋.BtnStatus);
-                Assert.Equal(BtnState.Normal, layout.z选项卡_首页.BtnStatus);
+                Assert.Equal(BelsaVo.Svg.BtnState.Checked, layout.z选项卡_围棋.BtnStatus);
+                Assert.Equal(BelsaVo.Svg.BtnState.Normal, layout.z选项卡_首页.BtnStatus);
                 Assert.Empty(layout.ById("首页"));
                 var tiles = layout.ById("围棋").OfType<ProductElm>().ToList();
                 Assert.Equal(new[] { "Wj1", "Wj2", "Wj3", "Wj4", "Wj5", "Wj6", "Wj1A", "Wj1B" }, tiles.Select(t => t.ProductKey));
@@ -58,7 +49,7 @@ namespace Ds.Tests
             using (var f = new MainForm(new string[0]))
             {
                 f.Show();
-                var tb = Get<DisplayBox>(f, "tb信息");
+                var tb = Get<BelsaVo.Wf.DisplayBox>(f, "tb信息");
                 for (int i = 0; i < 200 && !tb.Visible; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
                 Assert.True(tb.Visible);
                 Assert.Contains("很抱歉，程序连接网络失败！", tb.Text);

@@ -3,7 +3,7 @@
 # then prints a plain "N passed, N failed" line. Exits non-zero on any failure.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build Ds.Tests.csproj -c Release -nologo -v q
+dotnet build Ds.Tests.csproj -c Release -nologo -v q -clp:ErrorsOnly
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log="$(mktemp)"; trap 'rm -f "$log"' EXIT
 rc=0

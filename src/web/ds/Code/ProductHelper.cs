@@ -120,7 +120,6 @@ namespace BelsaVo.Svg.Ds
     public void 更新软件(Action callbackIfSuccess)
     {
       Is取消安装 = false;
-      productElm.SetCancel(false);
       su = new SuData(Page);
       su.Query获取更新包(ProductKey, 已安装版本, rv =>
       {
