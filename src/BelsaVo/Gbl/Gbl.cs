@@ -149,6 +149,8 @@ namespace BelsaVo
         public static bool Is中文字符(string s, int index = 0) => s != null && index < s.Length && Is中文字符(s[index]);
         public static bool Has中文字符(string s) => s != null && s.Any(Is中文字符);
         public static bool Is两倍宽度字符(char c) => c > 0xFF;
+        public static StringFormat GetStringFormat(StringAlignment hor, StringAlignment line, bool is允许换行 = false)
+            => AlignTypeEx.GetStringFormat(hor, line, is允许换行);
         /// <summary>
         /// 组件内容（以“&lt;”开头的Xml文本）
         /// </summary>

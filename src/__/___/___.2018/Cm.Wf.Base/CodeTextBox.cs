@@ -174,7 +174,7 @@ namespace BelsaVo.Wf
             }
         }
 
-        GsList<HistoryData> Histories = new GsList<HistoryData>();
+        GsListBase<HistoryData> Histories = new GsListBase<HistoryData>();
 
         void AddHistory()
         {
