@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Ds.Tests
 {
+    [Collection("Net")]
     public class LauncherTests
     {
         public LauncherTests() { Common8.Install(); }
@@ -46,6 +47,7 @@ namespace Ds.Tests
         [Fact]
         public void WithoutNetworkTheMainWindowShowsTheFailureMessage()
         {
+            StandIn.Unuse();
             using (var f = new MainForm(new string[0]))
             {
                 f.Show();
