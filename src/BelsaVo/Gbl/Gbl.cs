@@ -117,9 +117,6 @@ namespace BelsaVo
             return n;
         }
 
-        public static byte[] Int2Bytes(int n) => BitConverter.GetBytes(n);
-        public static int Bytes2Int(byte[] bytes, int offset = 0) => BitConverter.ToInt32(bytes, offset);
-
         /// <summary>
         /// 解压（zip 取第一个文件，或 gzip）
         /// </summary>
@@ -147,7 +144,6 @@ namespace BelsaVo
         #region 文本
         public static bool Is中文字符(char c) => c >= 0x4E00 && c <= 0x9FFF;
         public static bool Is中文字符(string s, int index = 0) => s != null && index < s.Length && Is中文字符(s[index]);
-        public static bool Has中文字符(string s) => s != null && s.Any(Is中文字符);
         public static bool Is两倍宽度字符(char c) => c > 0xFF;
         public static StringFormat GetStringFormat(StringAlignment hor, StringAlignment line, bool is允许换行 = false)
             => AlignTypeEx.GetStringFormat(hor, line, is允许换行);

@@ -1,4 +1,3 @@
-using JKit;
 
 namespace BelsaVo
 {
