@@ -4,6 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Ds.Tests.csproj -c Release -nologo -v q -clp:ErrorsOnly
+bash ../stubs/Products/make-data.sh
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log="$(mktemp)"; trap 'rm -f "$log"' EXIT
 rc=0

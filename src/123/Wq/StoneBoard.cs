@@ -47,10 +47,10 @@ namespace BelsaVo.Sgf.Wq
 			}
 			else //playing
 			{
+				if (this[xy].IsStone) { throw new SgfException("非法走子：位置=" + xy + ",着手=" + st); }
 				m.OrgKo = Ko;
 				Ko = XY.Pass;
 				if (xy.IsPass) { return m; }
-				if (this[xy].IsStone) { throw new SgfException("非法走子：位置=" + xy + ",着手=" + st); }
 				this[xy] = st;
 				m.Prisoners = GetDeadEnemy(xy);
 				if (m.Prisoners != null)

@@ -9,7 +9,7 @@ namespace BelsaVo
             if (activeCode == null || activeCode.Length != 12) return false;
             foreach (char c in activeCode)
             {
-                if (!char.IsDigit(c)) return false;
+                if (c < '0' || c > '9') return false; // 只许半角数字（char.IsDigit 也认全角数字）
             }
             return true;
         }
@@ -18,7 +18,7 @@ namespace BelsaVo
             if (activeCode == null || activeCode.Length != 15) return false;
             foreach (char c in activeCode)
             {
-                if (!char.IsDigit(c)) return false;
+                if (c < '0' || c > '9') return false; // 只许半角数字（char.IsDigit 也认全角数字）
             }
             return true;
         }

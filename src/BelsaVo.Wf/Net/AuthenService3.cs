@@ -156,7 +156,7 @@ namespace BelsaVo.Wj
                 {
                     try
                     {
-                        string path = Ad.CompanyPath + @"\" + productHelper.ProductName + @"\Config.xml";
+                        string path = System.IO.Path.Combine(Ad.CompanyPath, productHelper.ProductName, "Config.xml");
                         var dirInfo = new System.IO.FileInfo(path);
                         if (!dirInfo.Directory.Exists) dirInfo.Directory.Create();//检查文件夹是否存在
                         PkElm pk;
@@ -176,7 +176,7 @@ namespace BelsaVo.Wj
                         if (rv.ByPath("o注册棋院") != null)
                         {
                             var agent = rv.ByPath("o注册棋院").FirstChild.Clone();
-                            agent.Doc.Save(Ad.CompanyPath + @"\" + productHelper.ProductName + @"\Agent.xml");
+                            agent.Doc.Save(System.IO.Path.Combine(Ad.CompanyPath, productHelper.ProductName, "Agent.xml"));
                         }
                         Gbl.Call(callback);
                     }

@@ -23,6 +23,8 @@ namespace BelsaVo
 
         public static readonly XY Pass = new XY(0, 0);
         public static readonly XY None = new XY(-1, -1);
+        /// <summary>认输（不在棋盘上，不同于停着和 None）。</summary>
+        public static readonly XY Resign = new XY(-2, -2);
 
         public bool IsPass => x == 0 && y == 0 && !IsCombine;
         public bool IsNone => this == None;

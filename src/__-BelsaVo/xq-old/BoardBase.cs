@@ -62,9 +62,9 @@ namespace BelsaVo.Sgf.Xq
             m.From = from; m.To = to;
             m.经典读法 = Make经典读法(m);
             m.Type = MoveType.正常;
+            PlayMove(m);
             if (Is将军(m.St.OppColor)) m.Type = MoveType.将军;
 
-            PlayMove(m);
             return m;
         }
 
@@ -86,6 +86,7 @@ namespace BelsaVo.Sgf.Xq
         private XY CheckMatePosition(ColorType 将帅方)
         {
             XY xyKing = Get将帅位置(将帅方);
+            if (xyKing.IsNone) return XY.None;     //练习局面：没有将帅
             ColorType oc = (ColorType)(3 - (int)将帅方);
             foreach (XY from in this)
             {
@@ -635,7 +636,7 @@ namespace BelsaVo.Sgf.Xq
                 else
                 {
                     if (to.y > 3 || to.x > 6 || to.x < 4) return false;
-                    if (from.Distance(to) > 2) return false;
+                    if (from.Distance(to) > 1) return false;
                 }
             }
             else if (st == ST.红帅)
@@ -649,7 +650,7 @@ namespace BelsaVo.Sgf.Xq
                 else
                 {
                     if (to.y < 8 || to.x > 6 || to.x < 4) return false;
-                    if (from.Distance(to) > 2) return false;
+                    if (from.Distance(to) > 1) return false;
                 }
             }
             //士
@@ -661,7 +662,7 @@ namespace BelsaVo.Sgf.Xq
             else if (st == ST.红仕)
             {
                 if (to.y < 8 || to.x > 6 || to.x < 4) return false;
-                if (from.Distance(to) != 3) return false;
+                if (from.Distance(to) != 2) return false;
             }
             //象
             else if (st == ST.黑象)

@@ -30,7 +30,7 @@ namespace BelsaVo.Svg.Ds
             if (sub != null)
             {
                 string 安装路径 = sub.GetValue("InstallPath") as string;
-                if (File.Exists(安装路径 + "\\resources\\app\\package.json"))
+                if (安装路径 != null && File.Exists(Path.Combine(安装路径, "resources", "app", "package.json")))
                     return "运行软件";
             }
             return "立即下载";
@@ -39,6 +39,7 @@ namespace BelsaVo.Svg.Ds
         public override void 开始安装(Action callbackIfSuccess)
         {
             this.取消成功Callback = null;
+            this.Is取消安装 = false;
 
             var status = Get状态();
             if (status == "运行软件")
@@ -53,7 +54,7 @@ namespace BelsaVo.Svg.Ds
 
             bool is系统参数符合安装要求()
             {
-                if (Environment.OSVersion.Version < V61)
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version < V61) // Win7 = 6.1
                 {
                     productElm.Run安装失败();
                     Page.Error("您的系统版本过低，该软件需要Win7及以上系统才能安装！");

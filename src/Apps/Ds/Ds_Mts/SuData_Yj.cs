@@ -48,7 +48,7 @@ namespace BelsaVo.Svg.Ds
 
             Args = args;
             更新检测(page,
-                () => { is完成 = true; if (So != null) So.Close(); },
+                () => { is完成 = true; if (So != null) So.Close(); So = null; }, // 检测完成：同一进程可再次检测
                 str => { if (So != null) So.Close(); Gbl.Error(str); Environment.Exit(0); },
                 showWaiting
             );

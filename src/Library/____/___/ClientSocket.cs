@@ -145,7 +145,8 @@ namespace BelsaVo.Wj
         }
         protected override void CloseCore(string reason)
         {
-            if (Sock.Connected) SendAsync(TransferPacket.退出);
+            // 同步发送“退出”：Mono 的异步发送在下面的 Shutdown/Close 之后才执行，会以 OperationAborted/Shutdown 失败并提示
+            if (Sock.Connected) try { Sock.Send(TransferPacket.退出.ToBuffer()); } catch (SocketException) { }
             if (base.Status == SocketState.已关闭) return;
             lock (Sock)
             {
@@ -527,7 +528,7 @@ namespace BelsaVo.Wj
 				if (CheckErrorAsync(e)) { if (CreateTotalBuffer(e)) OnDataReceivedAsync(); }
                 else if (!Client.Sock.Connected)
                 { if (Client.IsQuerying) Mts.Invoke(() => { if (Client.IsQuerying) Client.处理数据包(null); }); }
-				if (Client.Sock.Connected) RunReceiveData();
+				if (Client.Sock.Connected && Client.CloseCalled == 0) RunReceiveData(); // 正在关闭（Dispose 已释放本对象）时不再接收
 			}
 
 

@@ -107,6 +107,7 @@ namespace BelsaVo.Sgf.Wq
 
                 if (!Board.CanPlay(std.Xy, (ST)std.Color))
                 {
+                    node.Delete();
                     throw new SgfException("非法着手：" + std.Xy.ToString());
                 }
 

@@ -26,7 +26,7 @@ namespace BelsaVo.Svg.Ds
       ClientSize = new Size(400, 90);
       Controls.Add(lb); Controls.Add(bar);
       lb.Text = "正在安装" + helper.ProductName + "……";
-      FormClosed += (s, e) => Application.Exit();
+      FormClosed += (s, e) => Mts.MainForm?.Close(); // 主窗体隐藏着，关闭它程序即结束
     }
 
     protected override void OnShown(EventArgs e)
@@ -37,7 +37,7 @@ namespace BelsaVo.Svg.Ds
     protected virtual void Run(Action done) => helper.开始安装(done);
 
     void Show进度(float p) => bar.Value = Math.Max(0, Math.Min(1000, (int)(p * 1000)));
-    public void 获取安装文件进度(int downloadedSize, int totalSize) => Show进度((float)downloadedSize / totalSize * 0.1f);
+    public void 获取安装文件进度(int downloadedSize, int totalSize) => Show进度((float)downloadedSize / totalSize * (helper.IsYj产品 ? 1 : 0.1f));
     public void 获取资源文件进度(int downloadedSize, int totalSize) => Show进度((float)downloadedSize / totalSize * 0.8f + 0.1f);
     public void 创建快捷方式进度(int step, int allSetps) => Show进度((float)step / allSetps * 0.1f + 0.9f);
     public void SetCancel(bool allowCancel) { }

@@ -69,6 +69,7 @@ namespace BelsaVo.Svg.Ds
 
             sr.Query生成预付单("DZ", ProductHelper.ProductKey, 1, null, null, (err) =>
                  { 
+                     if (微信 == null) return; // 页面已关闭：关闭时未完成的请求也回调失败
                      微信.ById<StateElm>("状态").Status = "获取失败";
                      支付宝.ById<StateElm>("状态").Status = "获取失败";
                  });

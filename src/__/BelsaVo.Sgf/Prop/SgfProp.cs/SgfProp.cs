@@ -134,8 +134,9 @@ namespace BelsaVo.Sgf {
         static string ParseValue0(string valTexts) {
             Gbl.Assert(valTexts[0] == '[');
             var ri = valTexts.IndexOf(']');
+            while(ri > 0 && valTexts[ri - 1] == '\\') ri = valTexts.IndexOf(']', ri + 1);
             if(ri < 0) { Gbl.Break(); return null; }
-            var r = valTexts.Substring(1, ri - 1);
+            var r = valTexts.Substring(1, ri - 1).Replace("\\]", "]");
             return r;
         }
 

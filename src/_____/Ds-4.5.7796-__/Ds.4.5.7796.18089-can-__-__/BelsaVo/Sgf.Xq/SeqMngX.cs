@@ -30,8 +30,10 @@ namespace BelsaVo.Sgf.Xq {
 			SgfNode node = new SgfNode( Node, sgf );
 			if( node.IsStd ) {
 				var std = node.Std;
-				if( !Board.CanPlay( std.From, std.To ) )
+				if( !Board.CanPlay( std.From, std.To ) ) {
+					node.Delete();
 					throw new SgfException( "非法着手：" + sgf );
+				}
 				Move mv = Board.CreateMove( std.From, std.To );
 				std.经典读法 = mv.经典读法;
 			}
