@@ -56,6 +56,7 @@ namespace Ds.Tests
                 Assert.True(tb.Visible);
                 Assert.Contains("很抱歉，程序连接网络失败！", tb.Text);
                 Assert.Equal(new System.Drawing.Size(720, 500), f.ClientSize);
+                ((IDisposable)f.Page.Animator).Dispose(); // its thread would call on the next test's MainForm
             }
         }
     }
