@@ -8,6 +8,7 @@
 # On a machine without a display: xvfb-run -a bash start.sh
 set -euo pipefail
 cd "$(dirname "$0")"
+bash stubs/Products/make-data.sh "${DSDATA:-stubs/DsServer/data}"
 dotnet build stubs/DsServer/DsServer.csproj -c Release -nologo -v q -clp:ErrorsOnly
 srv=stubs/DsServer/bin/Release/net48/DsServer.exe
 common8=/usr/share/BelsaVo/Common8

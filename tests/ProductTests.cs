@@ -29,9 +29,6 @@ namespace Ds.Tests
 
         public ProductTests()
         {
-            // The Aliyun OSS SDK allows 512 connections a host (ClientConfiguration.ConnectionLimit); its stand-in leaves
-            // Mono's 2, and AliyunDownload does not dispose what it reads, so the third resource download would wait forever.
-            System.Net.ServicePointManager.DefaultConnectionLimit = 512;
             Common8.Install();
             StandIn.Use();
             Clean();

@@ -63,6 +63,7 @@ namespace Aliyun.OSS
             var uri = new Uri(endpoint, bucketName + "/" + EscapeKey(key));
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.Method = method;
+            request.ServicePoint.ConnectionLimit = 512; // as many connections a host as the SDK allows
             request.Date = DateTime.UtcNow;
             string canonicalHeaders = "";
             if (!string.IsNullOrEmpty(securityToken))

@@ -21,8 +21,8 @@ namespace BelsaVo.Svg.Ds
       FormBorderStyle = FormBorderStyle.FixedDialog;
       StartPosition = FormStartPosition.CenterParent;
       ClientSize = new Size(320, 130);
-      var ok = new System.Windows.Forms.Button { Text = "确定", Location = new Point(152, 96) };
-      var cancel = new System.Windows.Forms.Button { Text = "取消", Location = new Point(233, 96), DialogResult = DialogResult.Cancel };
+      var ok = new System.Windows.Forms.Button { Text = "确定", Location = new Point(152, 96), Size = new Size(75, 28) };
+      var cancel = new System.Windows.Forms.Button { Text = "取消", Location = new Point(233, 96), Size = new Size(75, 28), DialogResult = DialogResult.Cancel };
       Controls.AddRange(new Control[] { new System.Windows.Forms.Label { Text = "请输入卡号或密码：", Location = new Point(12, 12), AutoSize = true }, tb卡号, lb错误, ok, cancel });
       AcceptButton = ok; CancelButton = cancel;
       ok.Click += (s, e) =>
