@@ -17,7 +17,7 @@ namespace BelsaVo
         public static SizeF Measure(string txt, Font font) { return MeasureHelper.g.MeasureString(txt, font); }
         public static SizeF Measure(string txt, Font font, int width) { return MeasureHelper.g.MeasureString(txt, font, width); }
         public static SizeF Measure(string txt, Font font, int width, StringFormat sf) { return MeasureHelper.g.MeasureString(txt, font, width, sf); }
-        public static float MeasureHeight(Font font) { return MeasureHelper.g.MeasureString("ABCG字体", font).Height; }
+        public static float MeasureHeight(this Font font) { return MeasureHelper.g.MeasureString("ABCG字体", font).Height; }
 
         public static string GetString(ref string txt, Font font, int maxWidth)
         {
