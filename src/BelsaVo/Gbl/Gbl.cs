@@ -59,6 +59,7 @@ namespace BelsaVo
             else Console.Error.WriteLine(msg);
         }
         public static void Error(Exception ex) => Error(GetExceptionMsg(ex));
+        public static void WriteErrorMsg(object owner, string msg) => Error(msg);
         public static void Prompt(string msg)
         {
             if (Def.Log != null) Def.Log.Prompt(msg);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 
 namespace BelsaVo.Wf
@@ -26,6 +27,16 @@ namespace BelsaVo.Wf
             }
             catch (ArgumentException) { }
             return c.ToString();
+        }
+
+        /// <summary>
+        /// 前 len 个字的拼音首字母
+        /// </summary>
+        public static string IndexCode(string text, int len)
+        {
+            var rt = new StringBuilder();
+            foreach (var c in text.Take(len)) rt.Append(IndexCode(c));
+            return rt.ToString();
         }
     }
 }

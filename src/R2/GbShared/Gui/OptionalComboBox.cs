@@ -13,6 +13,7 @@ namespace BelsaVo.Wf {
 	[ToolboxItem(false)]
 	public class OptionalComboBox : ComboBox {
 		public string[] OriginalValues;
+		public bool MustInList { get; set; }
 
 		protected override void OnCreateControl() {
 			base.OnCreateControl();
