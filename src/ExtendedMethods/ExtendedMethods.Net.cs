@@ -5,7 +5,7 @@ namespace BelsaVo
     /// <summary>网络包与资源缓冲区用到的扩展方法 (整数与字节的转换, 委托的调用, 文件名)</summary>
     public static partial class ExtendedMethods
     {
-        /// <summary>整数的 4 个字节 (与 Gbl.Int2Bytes 同一字节序)</summary>
+        /// <summary>整数的 4 个字节</summary>
         public static byte[] ToBytes(this int n)
         {
             return BitConverter.GetBytes(n);
@@ -17,22 +17,16 @@ namespace BelsaVo
             BitConverter.GetBytes(n).CopyTo(buffer, offset);
         }
 
-        /// <summary>从 offset 处读出 4 个字节的整数 (与 Gbl.Bytes2Int 同一字节序)</summary>
+        /// <summary>从 offset 处读出 4 个字节的整数</summary>
         public static int ToInt(this byte[] data, int offset)
         {
             return BitConverter.ToInt32(data, offset);
         }
         /// <summary>委托不为 null 时调用</summary>
-        public static void Call(this Action action)
-        {
-            action?.Invoke();
-        }
+        public static void Call(this Action action) => Gbl.Call(action);
 
         /// <summary>委托不为 null 时调用</summary>
-        public static void Call<T>(this Action<T> action, T t)
-        {
-            action?.Invoke(t);
-        }
+        public static void Call<T>(this Action<T> action, T t) => Gbl.Call(action, t);
 
         /// <summary>委托不为 null 时调用</summary>
         public static void Call<T1, T2>(this Action<T1, T2> action, T1 t1, T2 t2)

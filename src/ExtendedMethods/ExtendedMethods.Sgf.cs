@@ -8,11 +8,7 @@ namespace BelsaVo
     public static partial class ExtendedMethods
     {
         /// <summary>把文本转换为整数，无法转换时返回 def</summary>
-        public static int ToInt(this string s, int def = 0)
-        {
-            int r;
-            return int.TryParse(s, out r) ? r : def;
-        }
+        public static int ToInt(this string s, int def = 0) => Parser.ToInt(s, def);
 
         /// <summary>用比较器排序</summary>
         public static IOrderedEnumerable<T> OrderBy<T>(this IEnumerable<T> list, IComparer<T> comparer)
@@ -43,6 +39,6 @@ namespace BelsaVo
         }
 
         /// <summary>时间文本 yyyyMMdd_HHmmss</summary>
-        public static string Str_yyyyMMdd_HHmmss(DateTime t) => t.ToString("yyyyMMdd_HHmmss");
+        public static string Str_yyyyMMdd_HHmmss(DateTime t) => t.yyyyMMdd_HHmmss();
     }
 }

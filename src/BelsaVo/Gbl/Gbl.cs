@@ -25,7 +25,6 @@ namespace BelsaVo
         public static bool IsDebug => 运行环境 == 运行环境State.开发环境;
         public static bool Is外网连接 { get; set; }
         public static bool FirstTimeRunning { get; set; }
-        public static string ProductKey { get => Def.ProductKey; set => Def.ProductKey = value; }
 
         public static Form MainForm => Wf.Mts.MainForm ?? Application.OpenForms.Cast<Form>().FirstOrDefault();
         static readonly Thread mainThread = Thread.CurrentThread;

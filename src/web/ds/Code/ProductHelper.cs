@@ -198,7 +198,7 @@ namespace BelsaVo.Svg.Ds
     /// </summary>
     public void 更新检测(Action<bool> callback)
     {
-      if (Get状态() != "运行软件") return;
+      if (!Is已安装) return;
       var so = new SuData(Page);
       so.Query更新检测V2(ProductKey, 已安装版本, rv => { so.Close(); Gbl.Call(callback, rv.类型 != null); }, err => so.Close());
     }
