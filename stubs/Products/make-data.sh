@@ -6,8 +6,8 @@
 #   oss/res-gs/Download/<Key>Setup.exe   the Yj setup stand-in for Yj1..Yj3
 # The stand-in products' resources (named in ResConfig.xml) are kept under oss/res-gs/Pic|Xml.
 set -euo pipefail
+data="${1:-$(dirname "$0")/../DsServer/data}"; data="$(mkdir -p "$data" && cd "$data" && pwd)"
 cd "$(dirname "$0")"
-data="$(mkdir -p "${1:-../DsServer/data}" && cd "${1:-../DsServer/data}" && pwd)"
 out=bin; mkdir -p "$out"
 mc() { mcs -nologo -warn:0 "$@"; }
 for v in 1.0.0.0 1.1.0.0; do
