@@ -41,11 +41,17 @@ namespace Ds.Tests
             {
                 Def.ProductKey = "Ds";
                 if (installed) return;
-                var src = Path.Combine(Path.GetDirectoryName(typeof(Common8).Assembly.Location), "Common8");
-                Directory.CreateDirectory(Def.Common8Path);
-                foreach (var f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(Def.Common8Path, Path.GetFileName(f)), true);
+                CopyTo(Def.Common8Path);
                 installed = true;
             }
+        }
+
+        /// <summary>Puts the resources into another Common8 folder (a Ds.exe started as its own process reads its own).</summary>
+        public static void CopyTo(string common8)
+        {
+            var src = Path.Combine(Path.GetDirectoryName(typeof(Common8).Assembly.Location), "Common8");
+            Directory.CreateDirectory(common8);
+            foreach (var f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(common8, Path.GetFileName(f)), true);
         }
     }
 
