@@ -114,10 +114,10 @@ namespace DsServer
 
         static Version VersionOf(FileInfo f) => ParseVersion(Path.GetFileNameWithoutExtension(f.Name)) ?? new Version(0, 0, 0, 0);
 
-        /// <summary>"4.7.0.0", "4.7.1" or "4.7.0+abc" → a 4-part version (missing parts 0); null if not a version.</summary>
+        /// <summary>"4.7.0.0" or "4.7.1" → a 4-part version (missing parts 0); null if not a version.</summary>
         static Version ParseVersion(string s)
         {
-            if (s == null || !Version.TryParse(s.Split('+', '-', ' ')[0], out var v)) return null;
+            if (s == null || !Version.TryParse(s, out var v)) return null;
             return new Version(v.Major, v.Minor, Math.Max(v.Build, 0), Math.Max(v.Revision, 0));
         }
 
