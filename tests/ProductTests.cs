@@ -204,7 +204,7 @@ namespace Ds.Tests
             var tile = layout.ById<ProductElm>("国象.Yj3");
             Click(tile.立即下载);
             Wait(() => tile.功能按钮.Status != "取消下载");
-            Wait(() => yj3.Is已安装, 500); // the setup stand-in runs on its own
+            Wait(() => yj3.Is已安装, 3000); // the setup stand-in runs on its own, a mono process of its own
             Assert.True(yj3.Is已安装);
             Assert.True(File.Exists(Path.Combine(DsCompanyPath, yj3.ProductName, "Yj3.exe")));
 
@@ -283,6 +283,7 @@ namespace Ds.Tests
             var folder = Path.Combine(DsCompanyPath, xj2.ProductName); // where Ds.exe looks
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "Xj2.exe"), BelsaVo.Gbl.UnZip(File.ReadAllBytes(Path.Combine(StandIn.Data, "Setup", "Xj2.zip"))));
+            Common8.CopyTo(Path.Combine(DsCompanyPath, "Common8")); // its layouts, as start.sh puts them
             // Ds.exe in a folder of its own whose config points the launcher at the stand-in
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "DsRun." + Guid.NewGuid().ToString("N"))).FullName;
             try
@@ -311,7 +312,6 @@ namespace Ds.Tests
             Assert.False(ProductHelper.Factory("Xj2").Is已安装);
             Installed(xj2);
             Assert.True(ProductHelper.Factory("Xj2").Is已安装); // without a Get状态() first
-            Assert.False(new ProductHelper_Wj("Xj2").Is试用版); // Run X uses the Wj helper for every product
 
             var folder = Path.Combine(Path.GetTempPath(), "Yj3." + Guid.NewGuid().ToString("N"));
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\BelsaVo\Yj3\Settings")) key.SetValue("InstallPath", folder);
@@ -368,9 +368,10 @@ namespace Ds.Tests
         }
 
         [Fact]
-        public void WithoutAnInstallFileOnTheServerTheInstallFailsWithTheServersWord()
+        public void WithoutAnInstallFileOnTheServerTheInstallFailsWithTheServersWordInTheInfoBox()
         {
             Launcher();
+            f.Show(); // the info box shows on a shown window
             var elm = new 记录 { ProductKey = "Dt", Page = f.Page };
             File.Delete(Path.Combine(StandIn.Data, "Setup", "Dt.zip"));
             string error = null;
@@ -381,6 +382,9 @@ namespace Ds.Tests
             Assert.Equal("没有找到丹朱棋艺教学系统的安装文件！", error);
             Assert.Equal(new[] { "可取消", "失败" }, elm.步骤);
             Assert.False(helper.Is已安装);
+            var tb = (BelsaVo.Wf.DisplayBox)typeof(MainForm).GetField("tb信息", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
+            Assert.True(tb.Visible);
+            Assert.Contains("很抱歉，程序运行时已发生常规性的错误！", tb.Text);
         }
     }
 }

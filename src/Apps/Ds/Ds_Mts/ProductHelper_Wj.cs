@@ -23,7 +23,6 @@ namespace BelsaVo.Svg.Ds
 		{
 			get
 			{
-				if (!IsWj产品) return false; // 只有围棋（Wj）产品有试用与激活；命令行 Run X 对任何产品都用本类
 				Get状态();
 				if (Is已安装==false)
 					return true;

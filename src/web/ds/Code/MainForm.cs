@@ -109,6 +109,7 @@ namespace BelsaVo.Svg.Ds
       Opacity = 0; // 瞬间下载，快速运行，程序启动时有闪烁，因此先隐藏。Hide在OnLoad事件调用。
       Page.MessageUI = tb信息;
       Page.PromptOccur += Page_ErrorOccur;
+      Page.ErrorOccur += msg => Page_ErrorOccur("[E]" + msg);
       Text = Gbl.MainTitle;
       Doc = Page.ReadSvgRk<LayoutElm>(RK.UI.Layout, () => new LayoutElm()).Doc;
 
@@ -161,7 +162,7 @@ namespace BelsaVo.Svg.Ds
           if (args[0] == "Run")
           {
             var productHelper = new ProductHelper_Wj(args[1]);
-            if (productHelper.Is试用版)
+            if (productHelper.IsWj产品 && productHelper.Is试用版)
             {
               需激活ProductKey = args[1];
             }
