@@ -73,6 +73,15 @@ namespace BelsaVo
 
         public static bool IsNullOrWhiteSpace(this string s) => string.IsNullOrWhiteSpace(s);
         public static string[] Split(this string s, string seperator) => s.Split(new[] { seperator }, StringSplitOptions.None);
+        /// <summary>
+        /// 在第一个分隔符处分成两段；没有分隔符时 second 为 null
+        /// </summary>
+        public static void Split2(this string s, string seperator, out string first, out string second)
+        {
+            var p = s.IndexOf(seperator, StringComparison.Ordinal);
+            first = p < 0 ? s : s.Substring(0, p);
+            second = p < 0 ? null : s.Substring(p + seperator.Length);
+        }
         public static int IndexOf<T>(this T[] arr, T t) => Array.IndexOf(arr, t);
         /// <summary>
         /// 字段（属性）名表示Xml内容：以“Xml”结尾
