@@ -204,7 +204,9 @@ namespace Ds.Tests
             var tile = layout.ById<ProductElm>("国象.Yj3");
             Click(tile.立即下载);
             Wait(() => tile.功能按钮.Status != "取消下载");
-            Wait(() => yj3.Is已安装, 3000); // the setup stand-in runs on its own, a mono process of its own
+            // the setup stand-in, a mono process of its own, writes its log last; Mono caches a registry key in the process
+            // that reads it, so the key is not read before the setup has written it
+            Wait(() => File.Exists(Path.Combine(DsCompanyPath, yj3.ProductName, "Yj3Setup.log")), 3000);
             Assert.True(yj3.Is已安装);
             Assert.True(File.Exists(Path.Combine(DsCompanyPath, yj3.ProductName, "Yj3.exe")));
 
