@@ -178,7 +178,7 @@ namespace BelsaVo.Sgf.Wq
 
 		public void UndoMove(Move r)
 		{
-			if (r.Xy.IsPass) { return; }
+			if (r.Xy.IsPass) { Ko = r.OrgKo; return; }
 			if (r.St == ST.空) //unremoving
 			{
 				Gbl.Assert(r.Prisoners != null && (r.Prisoners.St == ST.黑 || r.Prisoners.St == ST.白));
