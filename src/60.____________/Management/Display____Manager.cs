@@ -50,16 +50,16 @@ namespace BelsaVo.Svg
                 
                 //对R/G/B减淡处理
                 byte r = c.R > g
-                    ? Math.Max(g, (byte)(c.R - maxDelta))
-                    : Math.Min(g, (byte)(c.R + maxDelta));
+                    ? (byte)Math.Max(g, c.R - maxDelta)
+                    : (byte)Math.Min(g, c.R + maxDelta);
                 byte g1 = c.G > g
-                    ? Math.Max(g, (byte)(c.G - maxDelta))
-                    : Math.Min(g, (byte)(c.G + maxDelta));
+                    ? (byte)Math.Max(g, c.G - maxDelta)
+                    : (byte)Math.Min(g, c.G + maxDelta);
                 byte b = c.B > g
-                    ? Math.Max(g, (byte)(c.B - maxDelta))
-                    : Math.Min(g, (byte)(c.B + maxDelta));
+                    ? (byte)Math.Max(g, c.B - maxDelta)
+                    : (byte)Math.Min(g, c.B + maxDelta);
 
-                Marshal.WriteInt32(ptr, Color.FromArgb(r, g1, b).ToArgb());
+                Marshal.WriteInt32(ptr, Color.FromArgb(c.A, r, g1, b).ToArgb());
             }
             WorkingBmp.UnlockBits(bitmapData);
         }
