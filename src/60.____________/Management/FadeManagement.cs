@@ -44,7 +44,7 @@ namespace BelsaVo.Svg
             switch (Type)
             {
                 case FadeType.透明渐显:
-                    CurrA = 0;
+                    CurrA = fromA = 0;
                     objOpacity = 1;
                     SpeedA = objOpacity / duration;
                     break;
