@@ -416,11 +416,11 @@ namespace BelsaVo.Wf
 			var endY = ObjHeight - iLen;
 
 			SrcPtr = srcSrc.Scan0;
-			ObjPtr = new IntPtr(objSrc.Scan0.ToInt32() + ((iLen * ObjWidth) + iLen) * 4);
+			ObjPtr = new IntPtr(objSrc.Scan0.ToInt64() + ((iLen * ObjWidth) + iLen) * 4);
 
 			var wWidth = Width - 1;
 			var wHeight = Height - 1;
-			for (int y = 0; y < Height; y++, ObjPtr = new IntPtr(ObjPtr.ToInt32() + 8 * iLen))
+			for (int y = 0; y < Height; y++, ObjPtr = new IntPtr(ObjPtr.ToInt64() + 8 * iLen))
 			{
 				for (int x = 0; x < Width; x++)
 				{
@@ -481,8 +481,8 @@ namespace BelsaVo.Wf
 					}
 
 					nextX:
-					SrcPtr = new IntPtr(SrcPtr.ToInt32() + 4);
-					ObjPtr = new IntPtr(ObjPtr.ToInt32() + 4);
+					SrcPtr = new IntPtr(SrcPtr.ToInt64() + 4);
+					ObjPtr = new IntPtr(ObjPtr.ToInt64() + 4);
 				}
 			}
 			objBmp.UnlockBits(objSrc);
@@ -514,7 +514,7 @@ namespace BelsaVo.Wf
 			SrcPtr = srcSrc.Scan0;
 			ObjPtr = objSrc.Scan0;
 
-			for (int y = 0; y < Height; y++)
+			for (int y = 0; y < Height; y++, ObjPtr = new IntPtr(ObjPtr.ToInt64() + 8 * iLen))
 			{
 				for (int x = 0; x < Width; x++)
 				{
@@ -532,8 +532,8 @@ namespace BelsaVo.Wf
 					int c = (int)(dw * 255 / 10);
 					SetColor(c, c ,255);
 					nextX:
-					SrcPtr = new IntPtr(SrcPtr.ToInt32() + 4);
-					ObjPtr = new IntPtr(ObjPtr.ToInt32() + 4);
+					SrcPtr = new IntPtr(SrcPtr.ToInt64() + 4);
+					ObjPtr = new IntPtr(ObjPtr.ToInt64() + 4);
 				}
 			}
 			objBmp.UnlockBits(objSrc);
@@ -595,9 +595,9 @@ namespace BelsaVo.Wf
             var bytesPerRow = Math.Abs(srcSrc.Stride);
 
             SrcPtr = srcSrc.Scan0;
-            ObjPtr = new IntPtr(objSrc.Scan0.ToInt32() + ((iLen * ObjWidth) + iLen) * 4);
+            ObjPtr = new IntPtr(objSrc.Scan0.ToInt64() + ((iLen * ObjWidth) + iLen) * 4);
 
-            for (int y = 0; y < Height; y++, ObjPtr = new IntPtr(ObjPtr.ToInt32() + 8 * iLen))
+            for (int y = 0; y < Height; y++, ObjPtr = new IntPtr(ObjPtr.ToInt64() + 8 * iLen))
             {
                 for (int x = 0; x < Width; x++)
                 {
@@ -632,8 +632,8 @@ namespace BelsaVo.Wf
                     }
 
                     nextX:
-                    SrcPtr = new IntPtr(SrcPtr.ToInt32() + 4);
-                    ObjPtr = new IntPtr(ObjPtr.ToInt32() + 4);
+                    SrcPtr = new IntPtr(SrcPtr.ToInt64() + 4);
+                    ObjPtr = new IntPtr(ObjPtr.ToInt64() + 4);
                 }
             }
             objBmp.UnlockBits(objSrc);
@@ -683,8 +683,8 @@ namespace BelsaVo.Wf
 					else
 						SetColor(pixel.A, Math.Max(0, pixel.R + dd), Math.Max(0, pixel.G + dd), Math.Max(0, pixel.B + dd));
 					nextX:
-                    SrcPtr = new IntPtr(SrcPtr.ToInt32() + 4);
-                    ObjPtr = new IntPtr(ObjPtr.ToInt32() + 4);
+                    SrcPtr = new IntPtr(SrcPtr.ToInt64() + 4);
+                    ObjPtr = new IntPtr(ObjPtr.ToInt64() + 4);
                 }
             }
             objBmp.UnlockBits(objSrc);
@@ -732,8 +732,8 @@ namespace BelsaVo.Wf
 					else if (dd < 0)
 						SetColor(pixel.A, Math.Max(0, pixel.R + dd), Math.Max(0, pixel.G + dd), Math.Max(0, pixel.B + dd));
 					nextX:
-					SrcPtr = new IntPtr(SrcPtr.ToInt32() + 4);
-					ObjPtr = new IntPtr(ObjPtr.ToInt32() + 4);
+					SrcPtr = new IntPtr(SrcPtr.ToInt64() + 4);
+					ObjPtr = new IntPtr(ObjPtr.ToInt64() + 4);
 				}
 			}
 			objBmp.UnlockBits(objSrc);
