@@ -710,12 +710,12 @@ namespace BelsaVo
         {
             PkElm pre = PrevSibling;
             if (pre == null) return false;
-            Parent.E.InsertBefore(E, pre.E);
             int ix1 = Parent.Items.IndexOf(pre);
-            Parent.Items.RemoveAt(ix1);
             int ix = Parent.Items.IndexOf(this);
-            if (ix != ix1) throw Gbl.Exception();
-            Parent.Items.Insert(ix + 1, pre);
+            if (ix <= ix1) throw Gbl.Exception();
+            Parent.E.InsertBefore(E, pre.E);
+            Parent.Items.RemoveAt(ix);
+            Parent.Items.Insert(ix1, this);
             return true;
         }
 
@@ -724,10 +724,10 @@ namespace BelsaVo
             PkElm next = NextSibling;
             if (next == null) return false;
             Parent.E.InsertAfter(E, next.E);
-            int ix1 = Parent.Items.IndexOf(next);
-            Parent.Items.RemoveAt(ix1);
             int ix = Parent.Items.IndexOf(this);
-            Parent.Items.Insert(ix, next);
+            Parent.Items.RemoveAt(ix);
+            int ix1 = Parent.Items.IndexOf(next);
+            Parent.Items.Insert(ix1 + 1, this);
             return true;
         }
         public IEnumerable<string> AttrNames
@@ -1056,7 +1056,7 @@ namespace BelsaVo
                         continue;
                     }
                     else
-                        val = val.Replace("<", "&lt;").Replace("\"", "&quot;");
+                        val = val.Replace("&", "&amp;").Replace("<", "&lt;").Replace("\"", "&quot;");
                 }
                 else
                 {
