@@ -40,7 +40,7 @@ namespace BelsaVo
                     {
                         case '<':
                             int end = inner.IndexOf('>', i);
-                            if (inner[end - 1] == '/')
+                            if (inner[end - 1] == '/' && inner[i + 1] != '!')
                                 b = new Block(inner, i, _Type.自结束) { To = end };
                             else if (inner[i + 1] == '!') //注释
                             {
