@@ -170,7 +170,7 @@ namespace BelsaVo
                                             para.Attr("Fields").Split(',').ToArray() :
                                             data.Children.SelectMany(e => e.Enum中文属性()).Distinct().ToArray(); //指定字段，未指定则源节点中文属性
                     if (fields.Length == 0) return null;
-                    string txt = data.OfPath(dataXPath).Merge(d => "<tr>" + fields.Merge(s => "<td>{" + s + "}</td>") + "</tr>");
+                    string txt = data.OfPath(dataXPath).Merge(d => "<tr>" + fields.Merge(s => "<td>" + GetBraceTextCore(s, d) + "</td>") + "</tr>");
                     string cls=@para.Attr("Class");
                     cls = " class='" + (cls ?? "g0") + "'";
                     return $"<table{cls}>{txt}</table>";
