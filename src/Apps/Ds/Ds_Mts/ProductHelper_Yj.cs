@@ -131,9 +131,9 @@ namespace BelsaVo.Svg.Ds
                                 var bufferedStream = new BufferedStream(fs);
                                 long len = fs.Length;
                                 this.已下载文件大小 = 0;
-                                this.需下载文件大小 = (int)(fileLength - len);
+                                this.需下载文件大小 = (int)(fileLength - len / 10485760 * 10485760);
                                 int totalTime = GetPartCount(fileLength, 10485760);
-                                int hasTime = GetPartCount(len, 10485760);
+                                int hasTime = (int)(len / 10485760);
                                 if (hasTime != totalTime)
                                 {
                                     for (int i = hasTime; i < totalTime; i++)
