@@ -316,7 +316,7 @@ namespace BelsaVo.Svg.Ds
                     }
                     LoadEmbeds关键资源(0, cb, cbFail);
 
-                }, null);
+                }, cbFail);
             }
 
             void LoadSvg关键资源(Action cb, Action<string> cbFail)
@@ -332,7 +332,7 @@ namespace BelsaVo.Svg.Ds
                         Embeds.Add(new DownloadItem(this, rid));
                     }
                     LoadEmbeds关键资源(0, cb, cbFail);
-                }, null);
+                }, cbFail);
             }
 
             void LoadEmbeds关键资源(int ptr, Action cb, Action<string> cbFail)
