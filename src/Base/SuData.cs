@@ -66,7 +66,7 @@ namespace BelsaVo {
 				if (rid.Is文本) rid.WriteText(rv.文本内容);
 				else rid.WriteBytes(rv.字节内容);
 				cb?.Invoke(); su.Dispose();
-			});
+			}, cbFail);
 		}
 
 		public static void LoadText(PageMngBase page, Res8 rid, Action<string> cb, Action<string> cbFail = null) {
@@ -606,7 +606,7 @@ namespace BelsaVo {
 						Embeds.Add(new DownloadItem(this, r));
 					}
 					LoadEmbeds关键资源(0, cb, cbFail);
-				});
+				}, cbFail);
 			}
 
 			// ⑴取得Svg文本，若Embeds为非关键资源，也取得文本
@@ -617,7 +617,7 @@ namespace BelsaVo {
 						Embeds.Add(new DownloadItem(this, r));
 					}
 					LoadEmbeds关键资源(0, cb, cbFail);
-				});
+				}, cbFail);
 			}
 
 			private void LoadEmbeds关键资源(int ptr, Action cb, Action<string> cbFail) {
