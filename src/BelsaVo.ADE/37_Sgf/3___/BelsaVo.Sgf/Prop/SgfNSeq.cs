@@ -17,7 +17,7 @@ namespace BelsaVo.Sgf {
         }
 
         // 结果应当用参数化格式存储
-        public void AdjustByPara(SgfParas paras) { Val = paras[Val]; }
+        public void AdjustByPara(SgfParas paras) { } // Seq 已由 SgfParser.CreateNSeq 按参数读入，Val 不存参数名
         public string GetSgfText(SgfParas paras) {
             var nuId = paras.AddSgf("Temp");
             var gibton = SgfMaker.FromSeq(Seq, paras);
