@@ -255,7 +255,7 @@ namespace BelsaVo.Sgf
                         case "儿歌": return SgfType.X儿歌;
                         case "知识题": return SgfType.X知识题;
                         case "视频": return SgfType.X视频;
-                        case "成语": return SgfType.Y成语;
+                        case "成语": return SgfType.X成语;
                         default: return SgfType.Unknown;
                     }
                 case 53:
