@@ -1440,7 +1440,7 @@ namespace BelsaVo.Svg {
 			var newE = Doc.CreateElement(newName);
 			foreach (XmlAttribute old_attr in E.Attributes)
 				newE.SetAttribute(old_attr.Name, old_attr.Value);
-			foreach (XmlElement child in this.E.OfType<XmlElement>())
+			foreach (XmlElement child in this.E.OfType<XmlElement>().ToList())
 				newE.AppendChild(child);
 			Parent.E.ReplaceChild(newE, E);
 			var newComp = Creator.NewElm(Parent, newE);
