@@ -103,7 +103,7 @@ namespace BelsaVo.Sgf.Yq
 
         public static string CreateFrom(StoneBoard bd, string rest = " w KQkq - 0 1")
         {
-            string s1 = Create第一段文字(bd);
+            string s1 = Create第一段文字(bd) + rest;
             if (s1 == DefaultBoard ) return null;
             return s1;
         }
