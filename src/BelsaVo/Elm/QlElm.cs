@@ -39,7 +39,7 @@ namespace BelsaVo
         /// </summary>
         public ElmList<MenuElm> L菜单 { get { return this.AttrList<MenuElm>("l菜单"); } }
 
-        public bool Has下级棋院 { get { return Qy.Bool("Has下级棋院"); } }
+        public bool Has下级棋院 { get { return Qy != null && Qy.Bool("Has下级棋院"); } }
 
         public string 简称和权限 { get { return 简称 + "(" + Qx.GetName(QxLevel) + ")"; } }
     }
