@@ -45,7 +45,14 @@ namespace BelsaVo
             if (Gbl.Is在主线程中运行)
                 callback.Invoke(t);
             else
-                Gbl.MainForm.BeginInvoke(callback, t);
+            {
+                try
+                {
+                    if (Gbl.MainForm.IsHandleCreated) Gbl.MainForm.BeginInvoke(callback, t);
+                }
+                catch (ObjectDisposedException)
+                { }
+            }
         }
 
 
@@ -87,6 +94,8 @@ namespace BelsaVo
                     }
                     catch (ObjectDisposedException)
                     { }
+                    catch (InvalidOperationException)
+                    { }
                 }
             }
         }
@@ -106,6 +115,8 @@ namespace BelsaVo
                         Gbl.MainForm.Invoke(callback, t1, t2);
                     }
                     catch (ObjectDisposedException)
+                    { }
+                    catch (InvalidOperationException)
                     { }
                 }
             }
