@@ -80,7 +80,7 @@ namespace BelsaVo.Svg
         {
             get
             {
-                if (PreserveAspectRatio == default(PreserveAspectRatioType))
+                if (PreserveAspectRatio == default(PreserveAspectRatioType) && Doc.BindingControl != null)
                     return (Doc.BindingControl.ClientSize.Width - Width) / 2;
                 return 0;
             }
@@ -91,7 +91,7 @@ namespace BelsaVo.Svg
         {
             get
             {
-                if (PreserveAspectRatio == default(PreserveAspectRatioType))
+                if (PreserveAspectRatio == default(PreserveAspectRatioType) && Doc.BindingControl != null)
                     return (Doc.BindingControl.ClientSize.Height - Height) / 2;
                 return 0;
             }
@@ -614,7 +614,8 @@ namespace BelsaVo.Svg
                 case TextAlignType.左上自动换行: { gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, rf, sf); } break;
                 case TextAlignType.左上自动缩小:
                     {
-                        while (Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel);
+                        var start = font;
+                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
                         gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, V2, sf);
                     }
                     break;
@@ -624,7 +625,8 @@ namespace BelsaVo.Svg
                 case TextAlignType.左边自动缩小:
                     {
                         sf.LineAlignment = StringAlignment.Center;
-                        while (Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel);
+                        var start = font;
+                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
                         gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, rf, sf);
                     }
                     break;
@@ -637,7 +639,8 @@ namespace BelsaVo.Svg
                 case TextAlignType.中间自动缩小:
                     {
                         sf.Alignment = StringAlignment.Center; sf.LineAlignment = StringAlignment.Center; sf.FormatFlags |= StringFormatFlags.NoWrap;
-                        while (Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel);
+                        var start = font;
+                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
                         gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, rf, sf);
                     }
                     break;
@@ -668,6 +671,7 @@ namespace BelsaVo.Svg
 
             gp.Dispose();
             brush.Dispose();
+            sf.Dispose();
         }
 
 
@@ -685,7 +689,8 @@ namespace BelsaVo.Svg
                 case TextAlignType.左上自动换行: { Gr.DrawString(Text, font, brush, new RectangleF(X, Y, Size.Width, Size.Height)); } break;
                 case TextAlignType.左上自动缩小:
                     {
-                        while (Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel);
+                        var start = font;
+                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
                         Gr.DrawString(Text, font, brush, new PointF(X, Y));
                     }
                     break;
@@ -695,7 +700,8 @@ namespace BelsaVo.Svg
                 case TextAlignType.左边自动缩小:
                     {
                         sf.LineAlignment = StringAlignment.Center;
-                        while (Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel);
+                        var start = font;
+                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
                         Gr.DrawString(Text, font, brush, new RectangleF(X, Y, Size.Width, Size.Height), sf);
                     }
                     break;
@@ -708,13 +714,16 @@ namespace BelsaVo.Svg
                 case TextAlignType.中间自动缩小:
                     {
                         sf.Alignment = StringAlignment.Center; sf.LineAlignment = StringAlignment.Center; sf.FormatFlags |= StringFormatFlags.NoWrap;
-                        while (Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel);
+                        var start = font;
+                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
                         Gr.DrawString(Text, font, brush, new RectangleF(X, Y, Size.Width, Size.Height), sf);
                     }
                     break;
                 case TextAlignType.右边: { sf.LineAlignment = StringAlignment.Center; sf.Alignment = StringAlignment.Far; sf.FormatFlags |= StringFormatFlags.NoWrap | StringFormatFlags.NoClip; Gr.DrawString(Text, font, brush, new RectangleF(X, Y, Size.Width, Size.Height), sf); }
                     break;
             }
+            sf.Dispose();
+            brush.Dispose();
         }
     }
 
