@@ -96,7 +96,7 @@ namespace BelsaVo.Wf
                 }
             }
 
-            if (ci < 0) return null;
+            if (ci < 0 || ci >= lvi.SubItems.Count) return null;
             var r = lvi.SubItems[ci].Text;
             if (!string.IsNullOrEmpty(r)) return r;
             return null;
