@@ -295,7 +295,7 @@ namespace BelsaVo.Wf
             {
                 cms.AddClick("删除所有Debug节点", () =>
                 {
-                    Nodes.OfType<TreeNode>().Where(n => n.ForeColor.IsEmpty).ToArray().ForEach(Nodes.Remove);
+                    Nodes.OfType<TreeNode>().Where(n => n.ForeColor == Color.Black).ToArray().ForEach(Nodes.Remove);
                 });
             };
         }
