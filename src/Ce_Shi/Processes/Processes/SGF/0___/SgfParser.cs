@@ -98,7 +98,7 @@ namespace BelsaVo.Sgf
                         do
                         {
                             var seqText = ParseFirstSeq();
-                            var parser = new SgfParser(seqText);
+                            var parser = new SgfParser(seqText) { Paras = this.Paras };
                             parser.去除首尾括号();
                             parser.ParseSequences(prev);
                         } while (!IsNullOrEmpty);
@@ -218,7 +218,7 @@ namespace BelsaVo.Sgf
                 switch (Val[startpos])
                 {
                     case '\\': startpos++; break;//\]
-                    case '[': squaredCount++; break;
+                    case '[': if (squaredCount == 0) squaredCount++; break;
                     case ']': if (squaredCount > 0) squaredCount--; break;
                     default: if (squaredCount <= 0 && Val[startpos].In(';', '(', '<')) return startpos; break;
                 }
