@@ -76,7 +76,7 @@ namespace BelsaVo.Sgf
             {
                 foreach (SgfNode next in parent.Nexts)
                 {
-                    SgfMaker maker = "(" + GetNodeText(next);
+                    SgfMaker maker = new SgfMaker(Paras) { Val = "(" + GetNodeText(next) };
                     maker.AddChildren(next);
                     maker.Val += ")";
                     AddNodeTxt(maker);
