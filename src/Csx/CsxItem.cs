@@ -488,7 +488,7 @@ namespace BelsaVo.Rpt
 					switch (code[prefixPtr])
 					{
 						case ')':
-							while (code[--prefixPtr] != '(') ;
+							for (var depth = 1; depth > 0; ) { var d = code[--prefixPtr]; if (d == ')') depth++; else if (d == '(') depth--; }
 							prefixPtr--;
 							return true;
 						case ']':
@@ -524,7 +524,7 @@ namespace BelsaVo.Rpt
 								break;
 
 							case '(': // 函数调用
-								while (code[++suffixPtr] != ')') ;
+								for (var depth = 1; depth > 0; ) { var d = code[++suffixPtr]; if (d == '(') depth++; else if (d == ')') depth--; }
 								break;
 
 							case '[': // 数组调用
