@@ -170,7 +170,10 @@ namespace BelsaVo.Dortatix {
             Next = null;
             Node n1 = CreateNext();
             n1.Next = n0;
-            n0.Prev = n1;
+            if(n0 != null) {
+                n0.Prev = n1;
+                n0.VarList?.ForEach(v => v.Prev = n1);
+            }
             return n1;
         }
         public bool Remove(string key) {
@@ -187,7 +190,10 @@ namespace BelsaVo.Dortatix {
                 if(prev.Next.VarList == null || !prev.Next.VarList.Contains(this)) throw Gbl.Exception();
                 prev.Next.VarList.Remove((VarRoot)this);
             }
-            if(HasNext) Next.Prev = prev;
+            if(HasNext) {
+                Next.Prev = prev;
+                Next.VarList?.ForEach(v => v.Prev = prev);
+            }
             Game = null;
             Prev = null;
             Next = null;
@@ -214,7 +220,7 @@ namespace BelsaVo.Dortatix {
                     setup.St = setup.St.Opp;
             }
             Next?.SwapBlackWhite();
-            VarList?.SelectMany(n => n.Enum当前和后续节点).ForEach(n => n.SwapBlackWhite());
+            VarList?.ForEach(n => n.SwapBlackWhite());
         }
         public Node CreateHorizentalGame() {    // 复制产生水平翻转的棋局
             Game game = new Game() { Line = Game.Line };
@@ -223,8 +229,8 @@ namespace BelsaVo.Dortatix {
             foreach(Node n in this.EnumFromRoot.Skip(1)) {
                 if(n.Prev.Next == n) node0 = node0.Next;
                 else {
-                    int index = n.Prev.VarList.IndexOf(n);
-                    node0 = node0.Prev.VarList[index];
+                    int index = n.Prev.Next.VarList.IndexOf(n);
+                    node0 = node0.Next.VarList[index];
                 }
             }
             return node0;
@@ -236,8 +242,8 @@ namespace BelsaVo.Dortatix {
             foreach(Node n in this.EnumFromRoot.Skip(1)) {
                 if(n.Prev.Next == n) node0 = node0.Next;
                 else {
-                    int index = n.Prev.VarList.IndexOf(n);
-                    node0 = node0.Prev.VarList[index];
+                    int index = n.Prev.Next.VarList.IndexOf(n);
+                    node0 = node0.Next.VarList[index];
                 }
             }
             return node0;
@@ -309,7 +315,7 @@ namespace BelsaVo.Dortatix {
                     string cur = prop.Name;
                     string left = null;
                     string right = null;
-                    for(Node n = Game; n != this; n = n.Next) {
+                    foreach(Node n in EnumFromRoot.TakeWhile(x => x != this)) {
                         Charactors characs = n.GetProp<Charactors>();
                         if(characs != null) {
                             foreach(Charactors.Item item in characs) {
@@ -359,7 +365,7 @@ namespace BelsaVo.Dortatix {
 
         public Node CloneGameUpdatable() {  // 直接采用克隆的形式得到的棋谱变化树，在随后的编辑中未考虑保持Xqp属性的对齐。
             Game g = Game.FromLines(Game.Lines);
-            return g.Enum当前和后续节点.Skip(this.EnumFromRoot.Count() - 1).First();
+            return this.EnumFromRoot.Skip(1).Aggregate((Node)g, (c, n) => n.Prev.Next == n ? c.Next : c.Next.VarList[n.Prev.Next.VarList.IndexOf(n)]);
         }
         #endregion
 
