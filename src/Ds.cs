@@ -264,6 +264,7 @@ namespace BelsaVo.Wf.Ds
 				byte[] arr = new byte[m];
 				int cnt = 0;
 
+				using (ret)
 				using (var ms = new MemoryStream())
 				{
 					do
