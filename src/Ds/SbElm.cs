@@ -432,7 +432,10 @@ namespace BelsaVo
     {
       if (string.IsNullOrWhiteSpace(s)) return;
       foreach (string t in s.Split(" AND "))
+      {
         a.list.Add((GetJoin(ref a, ref join), t));
+        join = null;
+      }
     }
     static string GetJoin(ref WhereList a, ref string join)
     {
