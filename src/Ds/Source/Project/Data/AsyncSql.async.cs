@@ -568,7 +568,8 @@ namespace BelsaVo
                                             if (bd.WorkerMutex != null)
                                                 bd.WorkerMutex.ReleaseMutex();
 
-                                            Mts.Wait(() => { bd.OnError(err); });
+                                            var failedData = bd;
+                                            Mts.Async(() => { failedData.OnError(err); });
                                         }
                                     }
 
@@ -1113,7 +1114,7 @@ namespace BelsaVo
             if (outputParam != null)
             {
                 foreach (string key in outputParam.AllKeys)
-                    outputParam[key] = c.Parameters[key].Value == DBNull.Value
+                    outputParam[key] = c.Parameters[key].Value == null || c.Parameters[key].Value == DBNull.Value
                                            ? null
                                            : c.Parameters[key].Value.ToString();
             }
