@@ -63,7 +63,7 @@ namespace BelsaVo.Wf
             PingReply reply = null;
             try { reply = ping.Send(url, 1500); }
             catch { }
-            var r = reply != null;
+            var r = reply != null && reply.Status == IPStatus.Success;
             var msg = "检测网络时间(" + url + ")：" + (Environment.TickCount - tick);
             if (!r)
                 msg += " =>失败 " + (reply == null ? "网络无法连接" : reply.Status.ToString());
