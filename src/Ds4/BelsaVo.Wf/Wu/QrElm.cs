@@ -109,6 +109,7 @@ namespace BelsaVo.Wf
                 {
                     sql = "SELECT U.公众号,棋院号=(SELECT TOP 1 编号 FROM Qc.dbo.b棋院表 AS S WHERE S.公众号=U.公众号),类别=(CASE WHEN U.公众号='teacher@mail.example' THEN '老师公众号' ELSE '学生公众号' END),AppID,AppSecret,AccessToken,Expires FROM Qc.dbo.m微信用户视图 AS U INNER JOIN m资料表 AS I ON U.公众号=I.公众号 WHERE OpenId='" + safeOpenId + "' FOR XML RAW('Info')";
                     var elm2 = await page.Asql.RunPk(sql, false);
+                    if (elm2 == null) throw new InvalidOperationException("OpenId not found in any user view: " + openid);
                     return await GetAccessToken(page, elm2.Attr("棋院号"), elm2.Attr("类别") == "老师公众号");
                 }
                 else
