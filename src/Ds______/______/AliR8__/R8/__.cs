@@ -221,8 +221,8 @@ namespace BelsaVo {
 			else if (rk.Name.Contains('.')) {
 				var a = rk.Name.Split('.');
 				foreach (ResElm elm in list)
-					if (elm.NodeName == a[1])
-						foreach (var sub in elm)
+					foreach (ResElm sub in elm)
+						if (sub.NodeName == a[1])
 							if (sub.Name == a[0])
 								yield return sub;
 			}
