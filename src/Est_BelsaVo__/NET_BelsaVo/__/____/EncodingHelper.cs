@@ -62,7 +62,7 @@ namespace BelsaVo
                 //文本文件是以FF FE开头， Unicode
                 reVal = Encoding.Unicode;
             }
-            else if (checkBuffer.Length >= 3 && checkBuffer[0] == 0xFE && checkBuffer[1] == 0xFF && checkBuffer[2] == 0x00)
+            else if (checkBuffer.Length >= 2 && checkBuffer[0] == 0xFE && checkBuffer[1] == 0xFF)
             {
                 //文本文件是以FE FF开头， big endian Unicode
                 reVal = Encoding.BigEndianUnicode;
@@ -74,6 +74,7 @@ namespace BelsaVo
             }
             else
             {
+                fs.Seek(0, SeekOrigin.Begin);
                 int length = (int)Math.Min(fs.Length, 2000);
                 checkBuffer = br.ReadBytes(length);
                 //没有任何特征的旧版ASCII文本~~~~
