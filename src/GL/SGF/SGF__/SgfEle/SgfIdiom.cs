@@ -37,11 +37,11 @@ namespace BelsaVo.Sgf
             {
                 var vals1 = this.Vals[0].Split('$');
                 var vals2 = this.Vals[1].Split('$');
-                Str str = null;
+                Str str = new Str();
                 str.JoinCR(vals1[0]);
-                str.JoinCR(vals1[1]);
+                if (vals1.Length > 1) str.JoinCR(vals1[1]);
                 str.JoinCR(vals2[0]);
-                str.JoinCR(vals2[1]);
+                if (vals2.Length > 1) str.JoinCR(vals2[1]);
                 return str;
             }
         }
