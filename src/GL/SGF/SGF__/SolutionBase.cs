@@ -142,7 +142,7 @@ namespace BelsaVo.Sgf
             string s = Node.Comment;
             if (s == null)
             {
-                if (Node.Next.IsStd && Node.Next.Xy.IsPass && Node.Next.Next == null)
+                if (Node.HasNext && Node.Next.IsStd && Node.Next.Xy.IsPass && Node.Next.Next == null)
                 {
                     if (Node.Next.Snd != null || Node.Next.HasComment)
                     {
