@@ -47,8 +47,8 @@ namespace BelsaVo.Svg.Wq
                 {
                     float x = xy.x * Doc.Box - Doc.Box * rate + Doc.BeginX;
                     float y = xy.y * Doc.Box - Doc.Box * rate + Doc.BeginY;
-                    SolidBrush brush = new SolidBrush(Color.FromArgb(90, 160, 160, 160));
-                    Gr.FillRectangle(brush, x, y, side, side);
+                    using (SolidBrush brush = new SolidBrush(Color.FromArgb(90, 160, 160, 160)))
+                        Gr.FillRectangle(brush, x, y, side, side);
                     Gr.DrawRectangle(Pens.Gray, x, y, side, side);
                 }
             }
