@@ -53,7 +53,7 @@ namespace BelsaVo {
 				Snd.Play(callback);
 			} else {
 				Gbl.Break();
-				Mts.Sleep(2000, callback);
+				Mts.Sleep(2000, callback ?? (() => { }));
 			}
 		}
 
