@@ -145,7 +145,7 @@ namespace BelsaVo.Svg
             {
                 stepPerSecond.X = velocity;
 
-                Accelerator.X = accelerator;
+                Accelerator.X = obj.X < from.X ? -accelerator : accelerator;
 
                 if (obj.X < from.X)
                     stepPerSecond.X = -stepPerSecond.X;
@@ -443,7 +443,7 @@ namespace BelsaVo.Svg
 
             new RotateManager(comp,comp.GetRotate(), angle / 2, duration / 2, Run);
         }
-        string notify="逆时";
+        string notify="顺时";
         bool Loopped = true;
         void Run()
         {
@@ -494,13 +494,15 @@ namespace BelsaVo.Svg
                 float Elapsed = Duration < TotalSecond ? Duration : 2 * TotalSecond - Duration;
                 if (Duration < TotalSecond)
                 {
+                    Step = (endScale.X - beginScale.X) / TotalSecond;
                     Comp.ScaleX = Step * Elapsed + beginScale.X;
                     Comp.ScaleY = Step * Elapsed+ beginScale.Y;
                 }
                 else
                 {
-                    Comp.ScaleX = endScale.X - Step * Elapsed;
-                    Comp.ScaleY = endScale.Y - Step * Elapsed;
+                    Step = (beginScale.X - endScale.X) / TotalSecond;
+                    Comp.ScaleX = beginScale.X + (endScale.X - beginScale.X) / TotalSecond * Elapsed;
+                    Comp.ScaleY = beginScale.Y + (endScale.Y - beginScale.Y) / TotalSecond * Elapsed;
                 }
                 return;
             }
@@ -537,7 +539,7 @@ namespace BelsaVo.Svg
             if (IsLoop)
             {
                 Step *= -1;
-                if (Step == 1)
+                if (Step > 0)
                 {
                     if (endScale.X > beginScale.X)
                         Comp.Scale = beginScale.X;
@@ -585,13 +587,15 @@ namespace BelsaVo.Svg
                 float Elapsed = Duration < TotalSecond ? Duration : 2 * TotalSecond - Duration;
                 if (Duration < TotalSecond)
                 {
+                    Step = new PointF((endScale.X - beginScale.X) / TotalSecond, (endScale.Y - beginScale.Y) / TotalSecond);
                     Comp.ScaleX = Step.X * Elapsed + beginScale.X;
                     Comp.ScaleY = Step.Y * Elapsed + beginScale.Y;
                 }
                 else
                 {
-                    Comp.ScaleX = endScale.X - Step.X * Elapsed;
-                    Comp.ScaleY = endScale.Y - Step.Y * Elapsed;
+                    Step = new PointF((beginScale.X - endScale.X) / TotalSecond, (beginScale.Y - endScale.Y) / TotalSecond);
+                    Comp.ScaleX = beginScale.X + (endScale.X - beginScale.X) / TotalSecond * Elapsed;
+                    Comp.ScaleY = beginScale.Y + (endScale.Y - beginScale.Y) / TotalSecond * Elapsed;
                 }
                 return;
             }
@@ -637,7 +641,7 @@ namespace BelsaVo.Svg
             {
                 Step.X *= -1;
                 Step.Y *= -1;
-                if (Step.X == 1 && Step.Y == 1)
+                if (Step.X > 0)
                 {
                     if (endScale.X > beginScale.X)
                         Comp.Scale = beginScale.X;
