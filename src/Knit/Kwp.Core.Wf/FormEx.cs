@@ -19,6 +19,7 @@ namespace BelsaVo.Wf
         public PkElm Elm { get; protected set; }
         public string Key { get; private set; }
 	public event Action<string> Modifying;
+        protected bool Reading;
         public void OnModifying() { Modifying?.Invoke(Key); }
 
         protected Binding(string attrName, Control ctrl) { Key = attrName; Ctrl = ctrl; }
@@ -32,6 +33,8 @@ namespace BelsaVo.Wf
 
         public virtual void ReadData()
         {
+            Reading = true;
+            try {
             switch (DispFunc)
             {
                 case string s:
@@ -46,6 +49,7 @@ namespace BelsaVo.Wf
                 default:
                     throw Gbl.Exception();
             }
+            } finally { Reading = false; }
         }
 
         protected abstract void BindEvent();
@@ -119,6 +123,7 @@ namespace BelsaVo.Wf
 
             protected void TextBinding_TextChanged(object sender, EventArgs e)
             {
+                if (Reading) return;
                 Elm.SetAttr(Key, cng(sender));
                 OnModifying();
             }
@@ -127,7 +132,7 @@ namespace BelsaVo.Wf
                 switch (sender) {
                     case TextBox tbx: return tbx.TextOrNull();
                     case ComboBox cbx: return cbx.TextOrNull();
-                    case NumericUpDown nud: return nud.Text == "" ? null : float.Parse(nud.Text).ToString();
+                    case NumericUpDown nud: return nud.Text == "" ? null : float.TryParse(nud.Text, out float v) ? v.ToString() : null;
                     default: throw Gbl.Exception();
                 };
             }
@@ -139,12 +144,13 @@ namespace BelsaVo.Wf
             private CheckBox Chk { get { return (CheckBox)Ctrl; } }
 
             public CheckBoxBinding(string attrName, CheckBox cb, bool is未选状态使用null = true) : base(attrName, cb) { this.is未选状态使用null = is未选状态使用null; }
-            public override void ReadData() { Chk.Checked = this.Elm.Bool(Key); }
+            public override void ReadData() { Reading = true; Chk.Checked = this.Elm.Bool(Key); Reading = false; }
             protected override void BindEvent() { Chk.CheckedChanged += this.CheckBoxHandler; }
             public override void UnbindEvent() { Chk.CheckedChanged -= this.CheckBoxHandler; }
 
             private void CheckBoxHandler(object sender, EventArgs e)
             {
+                if (Reading) return;
                 if (Chk.ThreeState) {
                     Elm.SetAttr(Key, Chk.CheckState == CheckState.Indeterminate ? null : Chk.Checked ? "T" : "F");
                 } else {
@@ -166,18 +172,22 @@ namespace BelsaVo.Wf
             }
             public override void ReadData()
             {
+                Reading = true;
+                try {
                 if (!Elm.HasAttr(Key)) {
                     Dtp.Checked = false;
                 } else {
                     Dtp.Checked = true;
                     Dtp.Value = Elm.Attr(Key).ToDateTime();
                 }
+                } finally { Reading = false; }
             }
             protected override void BindEvent() { Dtp.ValueChanged += DateTimePickerHandler; }
             public override void UnbindEvent() { Dtp.ValueChanged -= DateTimePickerHandler; }
 
             private void DateTimePickerHandler(object sender, EventArgs e)
             {
+                if (Reading) return;
                 DateTimePicker dtp = (DateTimePicker)sender;
                 if (!dtp.Checked) {
                     Elm.SetAttr(Key, null);
@@ -194,14 +204,14 @@ namespace BelsaVo.Wf
             private Func<RadioButton, string> WriteData;
 
             public GroupBoxBinding(string attrName, GroupBox gb, Action<string> readData, Func<RadioButton, string> writeData) : base(attrName, gb) { _ReadData = readData; WriteData = writeData; }
-            public override void ReadData() { _ReadData?.Invoke(Elm.Attr(Key)); }
+            public override void ReadData() { Reading = true; try { _ReadData?.Invoke(Elm.Attr(Key)); } finally { Reading = false; } }
             protected override void BindEvent() { foreach (RadioButton rdo in Ctrl.Controls.OfType<RadioButton>()) rdo.CheckedChanged += this.RadioButtonHandler; }
             public override void UnbindEvent() { foreach (RadioButton rdo in Ctrl.Controls.OfType<RadioButton>()) rdo.CheckedChanged -= this.RadioButtonHandler; }
 
             private void RadioButtonHandler(object sender, EventArgs e)
             {
                 RadioButton rdo = (RadioButton)sender;
-                if (rdo.Checked) {
+                if (rdo.Checked && !Reading) {
                     Elm.SetAttr(Key, WriteData(rdo));
                     this.OnModifying();
                 }
