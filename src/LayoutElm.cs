@@ -19,6 +19,7 @@ namespace BelsaVo.Wf
                 case "RadioButton": return new RadioButtonElm(sb);
                 case "DateTimePicker": return new DateTimePickerElm(sb);
                 case "Label": return new GeneralElm(sb);
+                case "Button": return new GeneralElm(sb);
             }
             if (sb.Name.Contains("ListView") || sb.Name.Contains("TreeView") || sb.Name.Contains("ListBox")) return new GeneralElm(sb);
             return base.BuildSub(sb);
