@@ -164,7 +164,7 @@ namespace BelsaVo
                 var newData = new byte[data.Length - tail];
                 Array.Copy(data, tail, newData, 0, newData.Length);
 
-                int head = Gbl.Bytes2Int(newData);
+                int head = newData.Length >= 4 ? Gbl.Bytes2Int(newData) : DefaultHead;
                 if (head != DefaultHead)
                 {
                     data = null;
