@@ -466,9 +466,11 @@ namespace BelsaVo.Dortatix
 
 			var topga = PrevGame;
 			Game gb = NextGame;			//可以为null
+			Game gp = topga.PrevGame;	//可以为null
 
 			PrevGame.PrevGame = this;
-			topga.NextGame = gb;
+			prevGame = gp;
+			topga.nextGame = gb;
 		}
 
 		/// <summary>
