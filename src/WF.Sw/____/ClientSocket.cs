@@ -211,7 +211,7 @@ namespace BelsaVo
 
             lock (Sock)
             {
-                Sock.Shutdown(SocketShutdown.Both);
+                try { Sock.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
                 Sock.Close();
             }
 

@@ -150,7 +150,7 @@ namespace BelsaVo.Wj
             if (base.Status == SocketState.已关闭) return;
             lock (Sock)
             {
-                Sock.Shutdown(SocketShutdown.Both);
+                try { Sock.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
                 Sock.Close();
             }
             base.Status = SocketState.已关闭;
@@ -309,9 +309,10 @@ namespace BelsaVo.Wj
 							if (!Client.SendAsync(tp))
 							{
 								Client.Error("无法发送“登录请求”信息");
+								Client.Status = SocketState.已关闭;
 								if (Client.Sock != null)
 								{
-									Client.Sock.Shutdown(SocketShutdown.Both);
+									try { Client.Sock.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
 									Client.Sock.Close();
 								}
 								Gbl.Assert(Client.Status == SocketState.已关闭);
@@ -539,7 +540,7 @@ namespace BelsaVo.Wj
 
 				while (true)
 				{
-					if (TotalBuffer == null) return;
+					if (TotalBuffer == null || TotalBuffer.Length < 8) return;
 					TransferPacket tp = TransferPacket.FromBuffer(ref TotalBuffer);
                     if(tp==null)
                     {
@@ -681,6 +682,7 @@ namespace BelsaVo.Wj
                         System.Windows.Forms.Application.DoEvents(); if ((--sc) == 0) break;
                     }
                     if (page != null) page.Cursor.EndWait();
+                    if (WorkerMutexes.Count == 0 && Client.Is销毁) return;
                     if (sc == 0) { Client.Prompt("网络繁忙，无法请求 " + tp.SysKey); return; }
                 }
                 Mutex mutex_MainToWorker;
