@@ -12,6 +12,7 @@ namespace BelsaVo {
 			try {
 				MainThread = new Thread(MainServiceWorking);
 				MainThread.Name = "MainServiceWorking";
+				MainThread.IsBackground = true;
 				MainThread.Start();
 			} catch(Exception ex) {
 				Gbl.WriteErrorMsg(null, Gbl.GetExceptionMsg(ex));
@@ -111,11 +112,11 @@ namespace BelsaVo {
 		}
 
 		private bool Check主线程状态() {
-			if(MainThread.ThreadState == ThreadState.WaitSleepJoin) return true;
+			if((MainThread.ThreadState & ThreadState.WaitSleepJoin) != 0) return true;
 
 			for(int i = 0;i < 5;i++) {
 				Thread.Sleep(20);
-				if(MainThread.ThreadState == ThreadState.WaitSleepJoin) return true;
+				if((MainThread.ThreadState & ThreadState.WaitSleepJoin) != 0) return true;
 			}
 
 			Gbl.WriteErrorMsg(null, "Invoke: MainThread not WaitSleepJoin, In: " + MainThread.ThreadState.ToString()
