@@ -39,10 +39,17 @@ namespace BelsaVo.Dortatix.Wq
                 Board.InitBoard( Game.Size );
                 parent.EnumFromRoot.ForEach( Board.PlayNode );
             }
+            if( !Board.CanPlay( xy, (ST)parent.NextColor ) )
+            {
+                if( parent != Node )
+                {
+                    Board.InitBoard( Game.Size );
+                    Node.EnumFromRoot.ForEach( Board.PlayNode );
+                }
+                throw new YmlException( $"非法着手：{xy}" );
+            }
             var node = parent.CreateNext( parent.NextColor == ColorType.黑 ? $"B: {xy}" : $"W: {xy}" );
             var wstd = node.Std( );
-            if( !Board.CanPlay( wstd.Xy, (ST)wstd.Color ) )
-                throw new YmlException( $"非法着手：{xy}" );
             Board.PlayStd( wstd );
             #endregion
             if( parent != Node )
@@ -66,7 +73,10 @@ namespace BelsaVo.Dortatix.Wq
             if( wstd != null )
             {
                 if( !Board.CanPlay( wstd.Xy, (ST)wstd.Color ) )
+                {
+                    node.Delete( );
                     throw new YmlException( $"非法着手：{wstd.Xy}" );
+                }
             }
             try
             {
