@@ -140,7 +140,7 @@ namespace BelsaVo.Sgf
         /// <summary>通知所有接收者转到了下一个节点</summary>
         protected virtual void RaiseNext(bool isModified)
         {
-            IsModified = isModified;
+            if (isModified) IsModified = true;
             foreach (var rec in this)
                 if (rec != Sender不接收事件)
                     rec.OnNext(Node);
