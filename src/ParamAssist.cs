@@ -32,7 +32,7 @@ namespace BelsaVo {
       private ParamAssist(string param) {
          this.Text = param;
          if (param.Contains(".") || param.Contains(",")) { //含点或逗号的为GidParam组件
-            string[] arr = param.Split('.');
+            string[] arr = param.Contains(".") ? param.Split('.') : param.Split(new[] { ',' }, 2);
             this.Gn = arr[0];
             this.AllParams = new StrDict();
             if (arr.Length == 1)
