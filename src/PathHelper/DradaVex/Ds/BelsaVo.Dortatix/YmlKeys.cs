@@ -306,7 +306,7 @@ namespace BelsaVo.Dortatix
         internal static bool IsEnPassantValid(string ss) {
             if (ss == "-") return true;
             if (ss.Length != 2) return false;
-            if (ss[1].NotIn('3', '7')) return false;
+            if (ss[1].NotIn('3', '6')) return false;
             return ss[0].Between('a', 'h');               
         }
         public static bool Is黑先(string fen)
