@@ -279,7 +279,7 @@ namespace BelsaVo.Net
             { // 处理粘包的情况
                 byte[] theRest = new byte[data.Length - packetLen];
                 System.Array.Copy(data, packetLen, theRest, 0, theRest.Length);
-                int head = theRest.ToInt(0);
+                int head = theRest.Length < 4 ? DefaultHead : theRest.ToInt(0);
                 if (head != DefaultHead) 
                 {
                     data = null;
