@@ -622,6 +622,7 @@ namespace BelsaVo
                 }
                 ptr = p;
                 int p2 = src.IndexOf('>', ptr + 1);
+                if (src[ptr + 1] == '!' && src.IndexOf("-->", ptr) > 0) p2 = src.IndexOf("-->", ptr) + 2;
                 string tagName = src.Substring(ptr, p2 - ptr + 1);
                 buf.Append(tagName);
                 if (src[ptr + 1] == '!')
@@ -695,7 +696,11 @@ namespace BelsaVo
                 }
                 else
                 {
-                    nested++;
+                    int gt = src2.IndexOf('>', match.Index);
+                    if (gt < 1 || src2[gt - 1] != '/')
+                    {
+                        nested++;
+                    }
                 }
                 ptr += match.Index + name.Length;
             }
@@ -929,9 +934,9 @@ namespace BelsaVo
         }
         public void RemoveChildren()
         {
-            while (this.Count > 0)
+            foreach (XmlElement child in E.ChildNodes.OfType<XmlElement>().Where(e => !e.Name.IsXml()).ToArray())
             {
-                this.FirstChild.Remove();
+                E.RemoveChild(child);
             }
         }
         public TElm Clone<TElm>() where TElm:ElmBase,new()
@@ -1308,7 +1313,7 @@ namespace BelsaVo
                                 break;
                             }
                     }
-                    if (pars != null)
+                    if (pars != null && st != null)
                     {
                         for (int i = 0; i < pars.Length; i++)
                         {
