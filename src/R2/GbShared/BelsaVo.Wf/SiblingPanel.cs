@@ -90,6 +90,7 @@ namespace BelsaVo.Wf {
 			Visible = true;
 			if(!useAnimation) {
 				curr.Visible = false;
+				OnActivated();
 				return;
 			}
 
