@@ -49,7 +49,7 @@ namespace BelsaVo.Wf {
 		public void GsAutoCodeComboBox_TextChanged(object sender, EventArgs e) {
 			if(!Gbl.RunTime || !InputingText)
 				return;
-			var txt = Text + "dd";//避免输入法关闭后匹配不到任何项目
+			var txt = Text;//当前输入的文本
 			DroppedDown = false;
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 			if(txt.Length == 0) {
