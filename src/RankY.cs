@@ -36,7 +36,7 @@ namespace BelsaVo {
       }
 
       public static bool IsUnknown(string txt) {
-         return txt == null && IsUnknown(Text2Elo(txt));
+         return txt == null || IsUnknown(Text2Elo(txt));
       }
 
       public static bool Is启蒙阶段(decimal elo) {
@@ -56,7 +56,7 @@ namespace BelsaVo {
       }
 
       public static bool Is高级阶段(decimal elo) {
-         return 1050 <= elo && elo < 1250;
+         return 850 <= elo && elo < 1050;
       }
 
       public static bool Is精英阶段(decimal elo) { // 1250 ~ 1900
@@ -98,7 +98,7 @@ namespace BelsaVo {
       }
 
       public static decimal Lv2Elo(int lv) {
-         return lv * 100 - 500;
+         return lv * 100;
       }
 
       public static int Text2Lv(string txt) {
