@@ -127,7 +127,7 @@ public class SgfNode : List<SgfProp>
     {
         get
         {
-            SgfNode node = Prev;
+            SgfNode node = Prev ?? this;
 
             while (true)
             {
@@ -717,11 +717,12 @@ public class SgfNode : List<SgfProp>
             throw new SgfException("非法删除操作！");
 
         SgfNode prev = this.Prev;
-        prev.Nexts.Remove(this);
+        int idx = prev.Nexts.IndexOf(this);
+        prev.Nexts.RemoveAt(idx);
 
         foreach (SgfNode next in Nexts)
         {
-            prev.Nexts.Add(next);
+            prev.Nexts.Insert(idx++, next);
             next.Prev = prev;
         }
 
