@@ -71,6 +71,6 @@ namespace BelsaVo {
 		public string 全称 { get { return Attr("全称"); } }
 		public string 代码 { get { return Attr("代码"); } }
 		public bool Is省会 { get { return 代码 == "20"; } }
-		public string 所属省份 { get { return Parent.Attr("简称"); } }
+		public string 所属省份 { get { return Parent.Name; } }
 	}
 }
