@@ -92,7 +92,7 @@ namespace BelsaVo
             {
                 item.Speak();
             }
-            if (si.ResElm != null && si.ResElm.HasAttr("Charactor"))
+            if (si?.ResElm != null && si.ResElm.HasAttr("Charactor"))
             {
                 var msg = "[" + si.ResElm.Attr("Charactor") + "]" + si.ResElm.Text;
                 this.page.MessageUI.Display(msg);
