@@ -73,7 +73,17 @@ namespace BelsaVo.Sgf.Wq
                 : string.Format(";W[{0}]", xy));
 
             if (!Board.CanPlay(result.Std.Xy, (ST)result.Std.Color))
+            {
+                result.Delete();
+
+                if (parent != Node)
+                {
+                    Board.InitBoard(Game.Size);
+                    Node.EnumFromRoot.ForEach(Board.PlayNode);
+                }
+
                 throw new SgfException("非法着手：" + xy.ToString());
+            }
 
             Board.PlayStandard创建方式(result.Std);
 
