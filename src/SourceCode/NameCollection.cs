@@ -89,7 +89,7 @@ namespace BelsaVo
         /// <returns>找到该对象时返回 true；否则返回 false。</returns>
         public bool ContainsValue(T val)
         {
-            foreach (T v in this) if ((object)v == (object)val) return true;
+            foreach (T v in this) if (EqualityComparer<T>.Default.Equals(v, val)) return true;
             return false;
         }
 
