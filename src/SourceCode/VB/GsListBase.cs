@@ -63,7 +63,7 @@ namespace BelsaVo
 
         #region - 方法 - GotoBegin、GotoEnd、GotoNext、GotoPrev -
         /// <summary>移动当前指针到第一项。</summary>
-        public void GotoBegin() { CurrentPos = 0; }
+        public void GotoBegin() { CurrentPos = Count > 0 ? 0 : -1; }
 
         /// <summary>移动当前指针到最后一项。</summary>
         public void GotoEnd() { CurrentPos = Count - 1; }
@@ -139,7 +139,9 @@ namespace BelsaVo
         /// <summary>移除指定项。</summary>
         public virtual bool Remove(T item)
         {
+            int posItem = IndexOf(item);
             if (!base.Remove(item)) return false;
+            if (posItem < currentPos) currentPos--;
             OnCollectionChanged(item, CollectionChangeAction.Remove);
             return true;
         }
