@@ -695,6 +695,7 @@ namespace BelsaVo.Sgf.Wq
                 if (_CurrentPosition == Duration)
                 {
                     Mng.DoInva(Game.Root);
+                    _CurrentPosition = Game.Root.StartTime;
                 }
                 if (playingSndNode != null)
                     Page.Snd.SpeakItem(Page.Res.Read8<ResSndItem>(playingSndNode.Snd));
