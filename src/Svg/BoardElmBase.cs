@@ -522,9 +522,10 @@ public abstract class BoardElmBase : GElm, ISeqMng
                     var std = tempNode.Prop<SgfStd>();
                     if (std != null)
                     {
+                        var isNumber = key == null;
                         if (key == null) key = tempNode.Number.ToString();
                         var elm = GetElm(std.Xy);
-                        if (elm?.Attr("Key")?.StartsWith(key) == true) elm.Dispose();
+                        if (elm?.Attr(isNumber ? "Text" : "Key")?.StartsWith(key) == true) elm.Dispose();
                         break;
                     }
                     if (tempNode.IsSetup) break;
@@ -758,7 +759,7 @@ public abstract class BoardElmBase : GElm, ISeqMng
                 else if (v.ToUpper().StartsWith("R:"))
                 {
                     id = v.Substring(2).GetHashCode().ToString("X");
-                    ById(id).Remove();
+                    ById(id)?.Remove();
                 }
                 else
                 {
