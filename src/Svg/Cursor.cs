@@ -113,7 +113,7 @@ namespace BelsaVo.Svg
             if (Environment.OSVersion.Platform != PlatformID.Win32NT) return false; // 只有 Windows 有触摸消息
             IntPtr extinfo = GetMessageExtraInfo();
 
-            return (uint)MOUSEEVENTF_FROMTOUCH == ((uint)(int)extinfo & (uint)MOUSEEVENTF_FROMTOUCH);
+            return (uint)MOUSEEVENTF_FROMTOUCH == (unchecked((uint)extinfo.ToInt64()) & (uint)MOUSEEVENTF_FROMTOUCH);
         }
 		
         public static bool IsPressed { get;private set; }
