@@ -66,13 +66,16 @@ namespace BelsaVo.Wf.Svg
         void IDrawable.DrawCore()
         {
             var ft = this.GetFont();
-            var br = this.GetBrush();
-            var sf = GetStringFormat(ft);
-            var v2 = GetLocation(ft);
-            if (Stroke == null)
-                JvgElm.Gr.DrawString(Text, ft, br, v2, sf);
-            else
-                DrawCharacterEdge(ft, br, v2, sf);
+            using (var br = this.GetBrush())
+            using (var sf = GetStringFormat(ft))
+            {
+                var v2 = GetLocation(ft);
+                if (Stroke == null)
+                    JvgElm.Gr.DrawString(Text, ft, br, v2, sf);
+                else
+                    DrawCharacterEdge(ft, br, v2, sf);
+            }
+            if (ft != Doc.DefaultFont) ft.Dispose();
         }
 
         private string 获取Loc()
