@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace BelsaVo.Sgf
 {
@@ -18,7 +19,7 @@ namespace BelsaVo.Sgf
                 int p = text.IndexOf("CA[gb2312]", StringComparison.CurrentCultureIgnoreCase);
                 if (p >= 0 || EncodingHelper.GetType(path) == Encoding.Default)//ANSI需要单独处理
                 {
-                    text = File.ReadAllText(path, Encoding.GetEncoding("GB2312")).Replace("CA[gb2312]", "CA[utf-8]");
+                    text = Regex.Replace(File.ReadAllText(path, Encoding.GetEncoding("GB2312")), @"CA\[gb2312\]", "CA[utf-8]", RegexOptions.IgnoreCase);
                 }
             }
             return text;
