@@ -206,9 +206,10 @@ namespace BelsaVo
         /// </summary>
         protected override void CloseCore(string reason)
         {
-            if (Sock.Connected) SendAsync(TransferPacket.退出);
+            if (Sock != null && Sock.Connected) SendAsync(TransferPacket.退出);
             if (Status == SocketState.已关闭) return;
 
+            if (Sock != null)
             lock (Sock)
             {
                 try { Sock.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
