@@ -33,7 +33,11 @@ namespace BelsaVo
                 Mts.Async(callbackIfSuccess);
                 return;
             }
-            if (Is正在连接) return;
+            if (Is正在连接)
+            {
+                ConnectManager.AddCallback(callbackIfSuccess, callbackIfFail);
+                return;
+            }
             ConnectManager.StartConnect(callbackIfSuccess, callbackIfFail);
         }
         /// <summary>

@@ -40,6 +40,15 @@ namespace BelsaVo
                 Client.Status = SocketState.正在连接;
             }
 
+            /// <summary>
+            /// 正在连接时，追加连接结束后的回调
+            /// </summary>
+            public void AddCallback(Action callbackIfSuccess, Action callbackIfFail)
+            {
+                this.ConnectCallbackIfSuccess += callbackIfSuccess;
+                this.ConnectCallbackIfFail += callbackIfFail;
+            }
+
             public void StartConnect(Action callbackIfSuccess, Action callbackIfFail = null)
             {
                 StartConnect_Initialize(callbackIfSuccess, callbackIfFail);
@@ -210,9 +219,10 @@ namespace BelsaVo
                         {
                             Client.Error("无法发送“登录请求”信息");
                             // 应该试着重新连接？但如果登录后：就会重定向到其他服务器上。那样哪去找活着的服务器呢？
+                            Client.Status = SocketState.已关闭;
                             if (Client.Sock != null)
                             {
-                                Client.Sock.Shutdown(SocketShutdown.Both);
+                                try { Client.Sock.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
                                 Client.Sock.Close();
                             }
                             Gbl.Assert(Client.Status == SocketState.已关闭);
