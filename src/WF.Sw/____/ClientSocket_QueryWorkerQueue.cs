@@ -196,6 +196,7 @@ namespace BelsaVo
                         }
                     }
                     if (page != null) page.Cursor.EndWait();
+                    if (WorkerMutexes.Count == 0 && Client.Is销毁) return;
 
                     if (iMax == 0)
                     {
