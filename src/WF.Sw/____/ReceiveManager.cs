@@ -53,7 +53,7 @@ namespace BelsaVo
                     if (Client.IsQuerying)
                         Mts.Async(() => { if (Client.IsQuerying) Client.处理数据包(null); }); // 如果正在询问，那么就应该给询问一个答复
                 }
-                if (Client.Sock.Connected) RunReceiveData();
+                if (Client.Sock.Connected && e.BytesTransferred > 0) RunReceiveData();
             }
 
             private void OnDataReceivedAsync()
@@ -61,7 +61,7 @@ namespace BelsaVo
                 Client.LastSessionTickCount = Environment.TickCount;
                 while (true)
                 {
-                    if (TotalBuffer == null) return;
+                    if (TotalBuffer == null || TotalBuffer.Length < 8) return;
                     TransferPacket tp = TransferPacket.FromBuffer(ref TotalBuffer);
                     if (tp == null)
                     {
