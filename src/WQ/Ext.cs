@@ -155,6 +155,8 @@ namespace BelsaVo.Sgf.Wq
             {
             case RuleType.日本:
             {
+                if (dispText.EndsWith("目"))
+                    dispText = dispText.Substring(0, dispText.Length - 1);
                 if (float.TryParse(dispText, out var v)) return v;
                 else return float.NaN;
             }
