@@ -375,12 +375,12 @@ namespace BelsaVo.Sgf.Xq
                     if (ch1 == '前')
                     {
                         m.From = Find重线棋子(x, 1, m.St, true);
-                        m.To = new XY(10 - abs, m.From.y);
+                        m.To = new XY(abs, m.From.y);
                     }
                     else if (ch1 == '后')
                     {
                         m.From = Find重线棋子(x, 1, m.St, false);
-                        m.To = new XY(10 - abs, m.From.y);
+                        m.To = new XY(abs, m.From.y);
                     }
                     else throw Gbl.Exception(null);
                 }
