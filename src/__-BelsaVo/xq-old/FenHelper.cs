@@ -91,7 +91,7 @@ namespace BelsaVo.Sgf.Xq
         }
         public static string CreateFrom(StoneBoard bd, string rest = " w - - 0 1")
         {
-            string s = Create第一段文字(bd);
+            string s = Create第一段文字(bd) + rest;
             if (s == DefaultBoard) return null;
             return s;
         }
