@@ -112,7 +112,7 @@ namespace BelsaVo.Wf.Ds
                                 this.已下载文件大小 = 0;
                                 this.需下载文件大小 = (int)(fileLength - localFileLen / 10485760 * 10485760);
                                 int totalChunkNum = GetChunkNum(fileLength, 10485760);
-                                int currChunk = GetChunkNum(localFileLen, 10485760);
+                                int currChunk = (int)(localFileLen / 10485760);
                                 if (currChunk != totalChunkNum)
                                 {
                                     for (int i = currChunk; i < totalChunkNum; i++)
