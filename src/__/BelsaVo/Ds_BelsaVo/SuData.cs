@@ -204,6 +204,8 @@ namespace BelsaVo.Wf.Ds
 
             async void Run()
             {
+                try
+                {
                 if (res8.IsExist)
                 {
                     Mts.InvokeIfRequired(() => 资源下载进度?.Invoke(res8.Bytes));
@@ -223,6 +225,11 @@ namespace BelsaVo.Wf.Ds
                     else res8.WriteBytes(rv.字节内容);
                     资源下载进度?.Invoke(res8.Bytes);
                     callbackIfSuccess();
+                }
+                }
+                catch (Exception ex)
+                {
+                    Gbl.Call(callbackIfFail, ex.Message);
                 }
             }
 
@@ -321,7 +328,7 @@ namespace BelsaVo.Wf.Ds
 
                 foreach (var item in Embeds)
                 {
-                    if (item.Rid.IsSgf || item.Rid.IsXml)
+                    if (item.Rid.IsSgf || item.Rid.IsYml || item.Rid.IsXml)
                     {
                         item.Get未下载资源(未下载list);
                     }
