@@ -227,7 +227,10 @@ namespace BelsaVo.Wf
                 Select(0, 0);
 
                 if (!Is正在撤销)
+                {
                     Histories.Clear();
+                    AddHistory();
+                }
 
 
                 if (ModifyFlag && !Modified) Modified = ModifyFlag;
