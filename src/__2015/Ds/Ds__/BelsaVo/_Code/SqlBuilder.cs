@@ -23,7 +23,7 @@ namespace BelsaVo {
                 return "NULL";
             }
             string a;
-            if (o.IsType<String>(out a, s => s.StartsWith("@") ? s : "'" + s.Replace("'", "''") + "'"))
+            if (o.IsType<String>(out a, s => IsParamName(s) ? s : "'" + s.Replace("'", "''") + "'"))
                 // 适配参数别名
                 return a;
             if (o.GetType().Name == "ResKey") {
@@ -34,6 +34,11 @@ namespace BelsaVo {
             } else if (o.IsType<bool>(out a, b => b ? "1" : "0")) {
                 return a;
             } else return o.ToString();
+        }
+
+        private static bool IsParamName(string s) {
+            return s.Length > 1 && s[0] == '@'
+                && s.Skip(1).All(c => char.IsLetterOrDigit(c) || c == '_' || c == '@' || c == '#' || c == '$');
         }
 
         ///<summary>
