@@ -797,10 +797,15 @@ namespace BelsaVo.Net
             pk.SetAttr("地区", 地区);
             pk.SetAttr("性别", 性别);
             pk.Append("o杂项").InnerXml = o杂项.OuterXml;
-            return await Mts.Cb2Task<Pk修改用户资料T>(cb =>
+            string fail = null;
+            Pk修改用户资料T result = await Mts.Cb2Task<Pk修改用户资料T>(cb =>
             {
-                Query(pk, rv => Gbl.Call(cb, rv.Convert<Pk修改用户资料T>()));
+                Query(pk, rv => Gbl.Call(cb, rv.Convert<Pk修改用户资料T>()),
+                    err => { fail = err ?? string.Empty; cb(null); });
             });
+            if (fail != null)
+                throw new Exception(fail);
+            return result;
         }
         public void Query修改用户资料(string 丹朱号, string 姓名,
             string 省份, string 地区, string 性别, DateTime d生日, string 邮箱, string QQ, string 电话,
