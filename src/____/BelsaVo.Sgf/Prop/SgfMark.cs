@@ -19,7 +19,7 @@ namespace BelsaVo.Sgf {
         public override bool Contains(XY xy) {
             return ExtendedMethods.Contains(Coors, xy);
         }
-        public virtual void Remove(XY xy) { Vals.Remove(xy.ToString()); }
+        public virtual void Remove(XY xy) { Vals.RemoveAll(v => XY.Parse(v.LeftIndex('$')) == xy); }
 
         public override void CheckValid() {
             if(!Coors.All(xy => xy.IsCombine || xy.InRange(1, 19)))
