@@ -44,7 +44,7 @@ namespace BelsaVo.Sgf.Xq {
 			else if( Game.ASeq != null ) {
 				Gbl.Break( "播放序列" );
 			}
-			else
+			else if( Solution != null )
 				Solution.DisplayAnswer();
 		}
 		/// <summary>
