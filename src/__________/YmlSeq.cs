@@ -126,7 +126,7 @@ namespace BelsaVo.Dortatix
         }
         void IProp.CheckValid()
         {
-            if (this.Node.Count == 0 || this.Node[0].Key != "GM") throw new YmlException("NextSeq未定义GM属性！");
+            if (((Node)this).Count == 0 || ((Node)this)[0].Key != "GM") throw new YmlException("NextSeq未定义GM属性！");
         }
         #endregion
 
