@@ -534,6 +534,7 @@ public class TaskResult<RESULT>
 
     public async System.Threading.Tasks.Task<RESULT> Wait()
     {
+        if (Cts.IsCancellationRequested) return Result;
         var task = System.Threading.Tasks.Task.Delay(int.MaxValue, Cts.Token);
         try
         {
@@ -548,6 +549,7 @@ public class TaskResult<RESULT>
 
     public async System.Threading.Tasks.Task<RESULT> Wait(int second, System.Action onTimeout)
     {
+        if (Cts.IsCancellationRequested) return Result;
         var task = System.Threading.Tasks.Task.Delay(second * 1000, Cts.Token);
         try
         {
@@ -557,8 +559,8 @@ public class TaskResult<RESULT>
         {
             if (task.IsCanceled) return Result;
             Cts.Dispose();
-            onTimeout?.Invoke();
         }
+        onTimeout?.Invoke();
         return default;
     }
 
