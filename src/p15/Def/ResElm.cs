@@ -65,7 +65,7 @@ public class ResElm : RootElm<ResElm>
 
 	public bool Is配置资源
 	{
-		get { return !Is程序资源 && XmPath.Contains("Config"); }
+		get { return !Is客户资源 && !Is程序资源 && XmPath.Contains("Config"); }
 	}
 
 	public bool Match(ResKey rk)
