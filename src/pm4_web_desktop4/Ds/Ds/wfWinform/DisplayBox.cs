@@ -73,6 +73,7 @@ namespace BelsaVo.Wf {
 
         private bool 覆盖最后重复内容行(PrefixMng mng) {
             var msg = mng.Msg;
+            if (msg == null) return false;
             var p1 = msg.IndexOfAny(new char[] { ' ', '.', '：', ':' });
             if (p1 < 0) return false;
             var left = msg.Left(p1);
@@ -90,6 +91,7 @@ namespace BelsaVo.Wf {
 
         private bool 显示Ok(PrefixMng prefix) {
             var msg = prefix.Msg;
+            if (msg == null) return false;
             int p3 = Text.LastIndexOf(msg);
             if (p3 < 0 || p3 < Text.Length - 3 * msg.Length) return false;
             SelectionStart = p3;
