@@ -32,8 +32,7 @@ namespace BelsaVo.Wf {
         }
         async Task IUiLog.On请求失败Abort() {
             Page.Cursor.EndWait();
-            if (--logCount > 0) return;
-            if (Page.Loading != null) Page.Loading.Visible = false;
+            if (--logCount <= 0 && Page.Loading != null) Page.Loading.Visible = false;
             await Def.Abort;
         }
         #endregion
