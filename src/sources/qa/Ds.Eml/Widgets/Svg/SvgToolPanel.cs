@@ -137,7 +137,7 @@ namespace BelsaVo.Wf.Svg
 
         public string CheckedButton
         {
-            get => BelsaVo.Gbl.RunTime ? Root.CheckedButton : null;
+            get => BelsaVo.Gbl.RunTime ? Root?.CheckedButton : null;
             set
             {
                 if (Root == null) return;
