@@ -94,7 +94,7 @@ namespace BelsaVo.Svg.Ds
           }
           else
           {
-            imageElm.SetAttr(attrName, this.Attr(attrName));
+            imageElm.SetAttr(attrName, metadataElm.Attr(attrName));
           }
         }
         imageElm.SetAttr("id", "进度条");
