@@ -125,7 +125,7 @@ namespace BelsaVo.Svg.Ds
                     imageElm.SetAttr("y", JvgElm.TransformHelper.TranslateY(metadataElm).ToString());
                 }
                 else
-                    imageElm.SetAttr(v, Attr(v));
+                    imageElm.SetAttr(v, metadataElm.Attr(v));
             }
 
             imageElm.SetAttr("id", "二维码图片");
