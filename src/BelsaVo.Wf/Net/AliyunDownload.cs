@@ -63,6 +63,7 @@ namespace BelsaVo.Wj
                 byte[] b = new byte[blockSize];
                 int len = 0;
 
+                using (source)
                 using (MemoryStream ms = new MemoryStream())
                 {
                     do

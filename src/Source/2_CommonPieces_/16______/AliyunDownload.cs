@@ -38,6 +38,7 @@ namespace BelsaVo.Wf.DzSetup
                 string objaddr = GetObjType(rk.RID) + "/" + rk.RID + "." + Res8.GetFileExt(rk.RID);
                 var obj = ossClient.GetObject("res-gs", objaddr);
                 byte[] buf = new byte[1024];
+                using (obj)
                 using (var stream2 = new MemoryStream())
                 {
                     int actual;
