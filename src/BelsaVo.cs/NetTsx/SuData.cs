@@ -78,28 +78,36 @@ namespace BelsaVo.Net {
 
         public async Task<Pk获取资源Ht> Query获取资源Ht(string ResKey)
         {
-            return await Mts.Cb2Task<Pk获取资源Ht>(cb =>
+            string fail = null;
+            Pk获取资源Ht result = await Mts.Cb2Task<Pk获取资源Ht>(cb =>
             {
                 var elm = PkElm.Load<TransferElm>("q获取资源Ht");
                 elm.SetAttr("ResKey", ResKey);
                 Query(elm, rv =>
                 {
                     cb(rv.Convert<Pk获取资源Ht>());
-                });
+                }, err => { fail = err ?? string.Empty; cb(null); });
             });
+            if (fail != null)
+                throw new Exception(fail);
+            return result;
         }
 
         public async Task<Pk获取资源列表Ht> Query获取资源列表Ht(string 资源list)
         {
-            return await Mts.Cb2Task<Pk获取资源列表Ht>(cb =>
+            string fail = null;
+            Pk获取资源列表Ht result = await Mts.Cb2Task<Pk获取资源列表Ht>(cb =>
             {
                 var elm = PkElm.Load<TransferElm>("q获取资源列表Ht");
                 elm.SetAttr("资源list", 资源list);
                 Query(elm, rv =>
                 {
                     cb(rv.Convert<Pk获取资源列表Ht>());
-                });
+                }, err => { fail = err ?? string.Empty; cb(null); });
             });
+            if (fail != null)
+                throw new Exception(fail);
+            return result;
         }
 
         public void Query同步系统资源(PkList l系统资源, Action<Pk同步系统资源> callback, Action<string> callbackIfFail = null)
