@@ -88,7 +88,7 @@ namespace BelsaVo.Wf.Svg
 		{
 			// http://msdn.microsoft.com/en-us/library/ms927178.aspx
 			IntPtr extra = GetMessageExtraInfo();
-			return (((int)extra & unchecked((int)MOUSEEVENTF_FROMTOUCH)) == unchecked((int)MOUSEEVENTF_FROMTOUCH));
+			return ((unchecked((int)extra.ToInt64()) & unchecked((int)MOUSEEVENTF_FROMTOUCH)) == unchecked((int)MOUSEEVENTF_FROMTOUCH));
 		}
 		public static bool HasTouchDevice { get; private set; }
 		static System.Windows.Forms.Cursor normalCursor;
