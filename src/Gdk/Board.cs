@@ -118,7 +118,10 @@ namespace BelsaVo.Dortatix.Wq
         public void UndoMove(Move r)
         {
             if (r.Xy.IsPass)
+            {
+                Ko = r.OrgKo;
                 return;
+            }
             if (r.St == ST.空)
             {
                 Gbl.Assert(r.Prisoners != null && (r.Prisoners.St == ST.黑 || r.Prisoners.St == ST.白));
