@@ -216,8 +216,7 @@ namespace BelsaVo
         {
             if (predicate == null)
             {
-                while (this.Count > 0)
-                    base.FirstChild.Remove();
+                base.RemoveChildren();
             }
             else
             {
@@ -236,8 +235,7 @@ namespace BelsaVo
         {
             if (predicate == null)
             {
-                while (this.Count > 0)
-                    base.FirstChild.Remove();
+                base.RemoveChildren();
             }
             else
             {
