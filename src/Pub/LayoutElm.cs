@@ -15,6 +15,7 @@ namespace BelsaVo {
 				case "RadioButton": return new RadioButtonElm();
 				case "DateTimePicker": return new DateTimePickerElm();
 				case "Label": return new GeneralElm();
+				case "Button": return new GeneralElm();
 				default: 
 					if ((name.Contains("ListView") || name.Contains("TreeView")) || name.Contains("ListBox"))
 						return new GeneralElm();
