@@ -41,7 +41,10 @@ namespace BelsaVo.Dortatix.Xq
             if (m != null)
             {
                 if (!Board.CanPlay(m.From, m.To))
+                {
+                    nextNode.Delete();
                     throw new YmlException("非法着手：" + yml);
+                }
             }
             try
             {
