@@ -87,4 +87,15 @@ namespace Ds.Tests
             Assert.Throws<Exception>(() => "Vx".Switch("Ve=>a", "throw"));
         }
     }
+
+    public class PkElmTests
+    {
+        [Fact]
+        public void CloningWithAPageValueThatHoldsAnAmpersandPutsTheValueIntoTheClone()
+        {
+            var redi = PkElm.Load<RediElm>("<Redi 网址='a?x=1&amp;y=2'/>");
+            var qr = PkElm.Load("<Qr Where=\"u='{网址}'\"/>").Clone替换(redi);
+            Assert.Equal("u='a?x=1&y=2'", qr.Attr("Where"));
+        }
+    }
 }

@@ -44,6 +44,31 @@ namespace Ds.Tests
             Assert.Equal("见[图]", SgfFile.CreateGame(text).Last.Comment);
         }
 
+        [Fact]
+        public void AnOpeningBracketInACommentDoesNotSwallowTheMovesThatFollowIt()
+        {
+            var game = SgfFile.CreateGame(@"(;GM[1]SZ[9];B[cc]C[见[图\]];W[gg])");
+            Assert.Equal("W[gg]", game.Last.Std.SgfText);
+            Assert.Equal("见[图]", game.Last.Prev.Comment);
+        }
+
+        [Fact]
+        public void BracketsInACommentInsideAVariationAreWrittenAsAParameterAndReadBack()
+        {
+            var game = SgfFile.CreateGame(@"(;GM[1]SZ[9];B[cc](;W[gg];B[gd]C[见[图\]])(;W[gc]))");
+            var text = game.GameText;
+            Assert.Contains("<$0:见[图]>", text);
+            Assert.Equal("见[图]", SgfFile.CreateGame(text).AllNodes.Single(n => n.Comment != null).Comment);
+        }
+
+        [Fact]
+        public void DeletingAMoveKeepsItsContinuationAsTheMainLineAheadOfTheVariations()
+        {
+            var game = SgfFile.CreateGame("(;GM[1]SZ[9](;B[cc];W[gg])(;B[gc]))");
+            game.Root.Next.Delete();
+            Assert.Equal(new[] { "W[gg]", "B[gc]" }, game.Root.Nexts.Select(n => n.Std.SgfText));
+        }
+
         [Theory]
         [InlineData("(;GM[9]SZ[9])", "不可识别的对局类型！")]
         [InlineData("(;GM[1]SZ[9];B[aa]", "Sgf文本括号匹配异常！")]
@@ -119,6 +144,16 @@ namespace Ds.Tests
         }
 
         [Fact]
+        public void UndoingAPassBringsBackTheKoSoTheImmediateRecaptureIsStillRefused()
+        {
+            var board = Play(SgfFile.CreateGame("(;GM[1]SZ[9]AB[ba][ab][bc]AW[bb][ca][db][cc];B[cb])"));
+            var bb = new XY(2, 2);
+            board.UndoMove(board.CreateMove(XY.Pass, Wq.ST.白));
+            Assert.Equal(bb, board.Ko);
+            Assert.Equal("这是违反规则的下法！", board.CanPlayEx(bb, Wq.ST.白));
+        }
+
+        [Fact]
         public void HandicapStonesStandOnTheStarPointsAndWhiteMovesFirst()
         {
             var game = SgfFile.CreateGame("(;GM[1]SZ[9]HA[2])");
@@ -180,6 +215,16 @@ namespace Ds.Tests
         }
 
         [Fact]
+        public void TheFrontOfTwoRedChariotsOnOneFileMovingSidewaysIsReadToTheNamedFile()
+        {
+            const string fen = "4k4/9/9/9/9/9/R8/9/R8/4K4 w";
+            Assert.Equal("前车平四", new Xq.StoneBoard(fen).CreateMove(new XY(1, 7), new XY(6, 7)).经典读法);
+            var m = new Xq.StoneBoard(fen).CreateMoveFrom经典读法("前车平四");
+            Assert.Equal(new XY(1, 7), m.From);
+            Assert.Equal(new XY(6, 7), m.To);
+        }
+
+        [Fact]
         public void FenIsCheckedAndTheSideToMoveIsSetOnTheRoot()
         {
             Assert.Throws<SgfException>(() => Xq.FenHelper.CheckValid("9/9/9/9/9/9/9/9/9 w"));
@@ -230,6 +275,18 @@ namespace Ds.Tests
             Assert.Same(node, mng.Node);
             Assert.Throws<SgfException>(() => mng.CreateNext(move));   // 该点已有子，或棋子已走开
             Assert.Empty(node.Nexts);                                    // 非法着手不留在棋谱里
+        }
+
+        [Fact]
+        public void AnAddedMoveStillCountsAsUnsavedAfterTheManagerStepsBackAndForwardOverIt()
+        {
+            var game = SgfFile.CreateGame("(;GM[1]SZ[9])");
+            var mng = SeqMng.Create(game);
+            mng.SetSeq(game);
+            mng.CreateNext(";B[ee]");
+            mng.DoInva(game.Root);
+            mng.GotoNext();
+            Assert.True(mng.IsModified);
         }
     }
 }

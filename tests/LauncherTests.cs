@@ -45,6 +45,19 @@ namespace Ds.Tests
         }
 
         [Fact]
+        public void AButtonWithTheGlowEffectGetsItsGlowWhenTheMouseEntersIt()
+        {
+            using (var f = new MainForm(new string[0]))
+            {
+                var doc = new JvgDoc(f.Page);
+                doc.LoadXml2("<svg viewBox='0,0,100,36'><image Type='Button' Effect='外发光' Href='L0000002' Size='100,36'/></svg>");
+                var btn = (ButtonElm)doc.Root.First();
+                doc.OnMouseEnter(btn);
+                Assert.Single(btn.Managements.OfType<ButtonEffect外发光>());
+            }
+        }
+
+        [Fact]
         public void WithoutNetworkTheMainWindowShowsTheFailureMessage()
         {
             StandIn.Unuse();

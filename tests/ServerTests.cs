@@ -133,6 +133,18 @@ namespace Ds.Tests
         }
 
         [Fact]
+        public void AReadEndingTwoBytesIntoTheNextPacketYieldsTheFirstPacketAndKeepsTheStartOfTheNext()
+        {
+            var a = new TransferPacket(PkElm.Load<TransferElm>("q获取更新包")).ToBuffer();
+            var b = new TransferPacket(PkElm.Load<TransferElm>("q更新检测")).ToBuffer();
+            var wire = a.Concat(b.Take(2)).ToArray();
+            Assert.Equal("q获取更新包", TransferPacket.FromBuffer(ref wire).Root.Cmd);
+            wire = wire.Concat(b.Skip(2)).ToArray();
+            Assert.Equal("q更新检测", TransferPacket.FromBuffer(ref wire).Root.Cmd);
+            Assert.Null(wire);
+        }
+
+        [Fact]
         public void AServerFailureReplyReachesPageError()
         {
             // "Ds.exe Upgrade Xj2": Xj2 has no update package, so q获取更新包 is answered q获取更新包失败 with its Error;
