@@ -17,13 +17,13 @@ public static class FreehandHelper {
 		int x = Convert.ToInt32( pt.X * 100 );
 		int y = Convert.ToInt32( pt.Y * 100 );
 
-		int x_61 = x / 60;
-		int x_1	 = x % 60;
+		int x60 = x / 60;
+		int x60r	 = x % 60;
 
-		int y_61 = y / 60;
-		int y_1	 = y % 60;
+		int y60 = y / 60;
+		int y60r	 = y % 60;
 
-		return Gbl.SetN60( x_61 ).ToString() + Gbl.SetN60( x_1 ).ToString() + Gbl.SetN60( y_61 ).ToString() + Gbl.SetN60( y_1 ).ToString();
+		return Gbl.SetN60( x60 ).ToString() + Gbl.SetN60( x60r ).ToString() + Gbl.SetN60( y60 ).ToString() + Gbl.SetN60( y60r ).ToString();
 	}
 
 	static PointF 第一个坐标ToPoint( string sgf )
@@ -40,15 +40,15 @@ public static class FreehandHelper {
 
 		if ( dx == '*' )
 		{
-			int dx61	= Gbl.GetN60( sgf[ ptr++ ] );
-			int dx1		= Gbl.GetN60( sgf[ ptr++ ] );
-			int dx_ = dx61 * 60 + dx1;
+			int dx60	= Gbl.GetN60( sgf[ ptr++ ] );
+			int dx60r		= Gbl.GetN60( sgf[ ptr++ ] );
+			int dxCode = dx60 * 60 + dx60r;
 
-			int dy61	= Gbl.GetN60( sgf[ ptr++ ] );
-			int dy1		= Gbl.GetN60( sgf[ ptr++ ] );
-			int dy_ = dy61 * 60 + dy1;
+			int dy60	= Gbl.GetN60( sgf[ ptr++ ] );
+			int dy60r		= Gbl.GetN60( sgf[ ptr++ ] );
+			int dyCode = dy60 * 60 + dy60r;
 
-			return new PointF( last.X + ( dx_ - 1799 )/100f, last.Y + ( dy_ - 1799 )/100f );
+			return new PointF( last.X + ( dxCode - 1799 )/100f, last.Y + ( dyCode - 1799 )/100f );
 		}
 
 		return new PointF( last.X + ( Gbl.GetN60(dx) - 29 )/100f, last.Y + ( Gbl.GetN60(sgf[ ptr++ ]) - 29 )/100f );
@@ -118,13 +118,13 @@ public static class FreehandHelper {
 			{
 				dx += 1799; dy += 1799;
 
-				int dx61	= dx / 60;
-				int dx1		= dx % 60;
+				int dx60	= dx / 60;
+				int dx60r		= dx % 60;
 
-				int dy61	= dy / 60;
-				int dy1		= dy % 60;
+				int dy60	= dy / 60;
+				int dy60r		= dy % 60;
 
-				dxdy = "*" + Gbl.SetN60(dx61).ToString() + Gbl.SetN60(dx1).ToString() + Gbl.SetN60(dy61).ToString() + Gbl.SetN60(dy1).ToString();
+				dxdy = "*" + Gbl.SetN60(dx60).ToString() + Gbl.SetN60(dx60r).ToString() + Gbl.SetN60(dy60).ToString() + Gbl.SetN60(dy60r).ToString();
 
 				LastDelta = Point.Empty;
 				sgf = sgf + dxdy;

@@ -130,7 +130,7 @@ namespace BelsaVo
 
     #region class NameCollection2
     /// <summary>名称/附加属性 集合。</summary>
-    public class NameCollection2<T1, T2> : NameCollection<NameCollection2<T1, T2>.cs>
+    public class NameCollection2<T1, T2> : NameCollection<NameCollection2<T1, T2>.Pair>
     {
         /// <summary>判断集合是否包含项＊项的名称。</summary>
         /// <param name="val1">项1。</param>
@@ -138,7 +138,7 @@ namespace BelsaVo
         /// <returns>包含项时则返回 true，否则返回 false。</returns>
         public bool Contains(T1 val1, T2 val2)
         {
-            cs obj = new cs(val1, val2);
+            Pair obj = new Pair(val1, val2);
             return ContainsValue(obj);
         }
 
@@ -147,25 +147,25 @@ namespace BelsaVo
         public T1 V1(string key) { return ContainsKey(key) ? base[key].Val1 : default(T1); }
 
         /// <summary>访问所有项1的值的列表。</summary>
-        public IEnumerable<T1> V1List { get { foreach (cs v in this) yield return v.Val1; } }
+        public IEnumerable<T1> V1List { get { foreach (Pair v in this) yield return v.Val1; } }
 
         /// <summary>获取指定名称的项2的值。找不到项名称时返回 null。</summary>
         /// <param name="key">项名称。</param>
         public T2 V2(string key) { return ContainsKey(key) ? base[key].Val2 : default(T2); }
 
         /// <summary>访问所有项2的值的列表。</summary>
-        public IEnumerable<T2> V2List { get { foreach (cs v in this) yield return v.Val2; } }
+        public IEnumerable<T2> V2List { get { foreach (Pair v in this) yield return v.Val2; } }
 
         /// <summary>添加指定项。</summary>
-        public cs Add(string key, T1 v1, T2 v2)
+        public Pair Add(string key, T1 v1, T2 v2)
         {
-            cs val = new cs(v1, v2);
+            Pair val = new Pair(v1, v2);
             base.Add(key, val);
             return val;
         }
 
         /// <summary>项＊项 的键值对。</summary>
-        public struct cs
+        public struct Pair
         {
             /// <summary>项1。</summary>
             public T1 Val1;
@@ -173,7 +173,7 @@ namespace BelsaVo
             /// <summary>项2。</summary>
             public T2 Val2;
 
-            public cs(T1 val1, T2 val2)
+            public Pair(T1 val1, T2 val2)
             {
                 Val1 = val1;
                 Val2 = val2;

@@ -948,7 +948,7 @@ namespace BelsaVo
         {
             Items.Clear();
             foreach (var xe in E.OfType<XmlElement>())
-                new SubBuilder() { XmlElement = xe }.Build(this, SubBuilder.T.Xe);
+                new SubBuilder() { XmlElement = xe }.Build(this, SubBuilder.InsertKind.Xe);
         }
         #endregion
         #region Load/New
@@ -962,10 +962,10 @@ namespace BelsaVo
             bb.RunFirstInit(this);
         }
         protected PkElm(Action<PkDoc> createRoot) : this(new RootBuilder(createRoot)) { }
-        public PkElm Append(SubBuilder ab) => ab.Build(this, SubBuilder.T.Append);
-        public PkElm AppendToBegin(SubBuilder ab) => ab.Build(this, SubBuilder.T.ToBegin);
-        public PkElm AppendBefore(SubBuilder ab) => ab.Build(this, SubBuilder.T.Before);
-        public PkElm AppendAfter(SubBuilder ab) => ab.Build(this, SubBuilder.T.After);
+        public PkElm Append(SubBuilder ab) => ab.Build(this, SubBuilder.InsertKind.Append);
+        public PkElm AppendToBegin(SubBuilder ab) => ab.Build(this, SubBuilder.InsertKind.ToBegin);
+        public PkElm AppendBefore(SubBuilder ab) => ab.Build(this, SubBuilder.InsertKind.Before);
+        public PkElm AppendAfter(SubBuilder ab) => ab.Build(this, SubBuilder.InsertKind.After);
         /// <summary>
         /// 若存在子节点时可返回子节点，否则插入新的子节点返回对象
         /// </summary>
@@ -973,7 +973,7 @@ namespace BelsaVo
         {
             return ByPath(name) ?? Append(name);
         }
-        public PkElm Replace(SubBuilder ab) => ab.Build(this, SubBuilder.T.Replace);
+        public PkElm Replace(SubBuilder ab) => ab.Build(this, SubBuilder.InsertKind.Replace);
         public ELM Convert<ELM>(Func<Builder, ELM> creator = null) where ELM : PkElm
         {
             if (this is ELM) return this as ELM;
@@ -986,7 +986,7 @@ namespace BelsaVo
                     doc.BinaryData = Doc.BinaryData;
                 }));
             }
-            else return new SubBuilder() { Creator = creator, XmlElement = E }.Build<ELM>(this, SubBuilder.T.Convert);
+            else return new SubBuilder() { Creator = creator, XmlElement = E }.Build<ELM>(this, SubBuilder.InsertKind.Convert);
         }
         public static PkElm Load(RootBuilder rb) => rb.Build();
         public static ELM Load<ELM>(RootBuilder rb) where ELM : PkElm
@@ -1185,8 +1185,7 @@ namespace BelsaVo
                     if (str.Contains("xmlns=")) throw Gbl.Exception();
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(str);
-                    XmlElement rt = (XmlElement)ImportNode(doc.DocumentElement, true);
-                    return rt;
+                    return (XmlElement)ImportNode(doc.DocumentElement, true);
                 }
                 else
                     return new ElmBuilder(str).CreateElement(this);
@@ -1357,8 +1356,8 @@ namespace BelsaVo
         }
         public class SubBuilder : Builder
         {
-            public enum T { Unknown, Append, ToBegin, Before, After, Replace, Convert, Xe }
-            public T Ty;
+            public enum InsertKind { Unknown, Append, ToBegin, Before, After, Replace, Convert, Xe }
+            public InsertKind Kind;
             public PkElm Curr;
             public string Str;
             public PkElm Xin;
@@ -1378,7 +1377,7 @@ namespace BelsaVo
             public string Id { get => XmlElement.GetAttribute("id"); }
             protected override void OnFirstInit()
             {
-                Me.Parent = (Ty.In(T.Append, T.ToBegin, T.Xe)) ? Curr : Curr.Parent;
+                Me.Parent = (Kind.In(InsertKind.Append, InsertKind.ToBegin, InsertKind.Xe)) ? Curr : Curr.Parent;
                 Me.E = GetXe();
                 FirstInit();
                 Me.InitChildrenCore();
@@ -1386,57 +1385,57 @@ namespace BelsaVo
 
             private XmlElement GetXe()
             {
-                if (Ty == T.Xe) return XmlElement;
-                if (Ty == T.Convert) return Curr.E;
+                if (Kind == InsertKind.Xe) return XmlElement;
+                if (Kind == InsertKind.Convert) return Curr.E;
                 if (Str != null)
                     return Curr.Doc.CreateXe(Str);
                 else return (XmlElement)Curr.Doc.ImportNode(Xin.E, true);
             }
             private void FirstInit()
             {
-                switch (Ty)
+                switch (Kind)
                 {
-                    case T.Append:
+                    case InsertKind.Append:
                         Curr.E.AppendChild(Me.E);
                         Curr.Items.Add(Me);
                         break;
-                    case T.ToBegin:
+                    case InsertKind.ToBegin:
                         InsertToBegin();
                         break;
-                    case T.Before:
+                    case InsertKind.Before:
                         Curr.Parent.E.InsertBefore(Me.E, Curr.E);
                         Curr.Parent.Items.Insert(Curr.IndexCore, Me);
                         break;
-                    case T.After:
+                    case InsertKind.After:
                         Curr.Parent.E.InsertAfter(Me.E, Curr.E);
                         Curr.Parent.Items.Insert(Curr.IndexCore + 1, Me);
                         break;
-                    case T.Replace:
+                    case InsertKind.Replace:
                         ReplaceCurrent();
                         break;
-                    case T.Convert:
+                    case InsertKind.Convert:
                         Curr.Parent.Items[Curr.IndexCore] = Me;
                         break;
-                    case T.Xe: //Curr此时为父节点
+                    case InsertKind.Xe: //Curr此时为父节点
                         Curr.Items.Add(Me);
                         break;
                     default: throw Gbl.Exception();
                 }
             }
-            public PkElm Build(PkElm curr, T type)
+            public PkElm Build(PkElm curr, InsertKind type)
             {
-                Curr = curr; Ty = type;
+                Curr = curr; Kind = type;
                 if (Creator == null) Creator = bb =>
                 {
                     if (XmlElement == null) XmlElement = GetXe();
-                    PkElm parent = Ty.In(T.Append, T.ToBegin, T.Xe) ? Curr : Curr.Parent;
+                    PkElm parent = Kind.In(InsertKind.Append, InsertKind.ToBegin, InsertKind.Xe) ? Curr : Curr.Parent;
                     return parent.BuildSub(bb);
                 };
                 return Creator(this);
             }
-            public ELM Build<ELM>(PkElm curr, T type) where ELM : PkElm
+            public ELM Build<ELM>(PkElm curr, InsertKind type) where ELM : PkElm
             {
-                Curr = curr; Ty = type;
+                Curr = curr; Kind = type;
                 if (Creator == null) Creator = bb =>
                 {
                     if (XmlElement == null) XmlElement = GetXe();

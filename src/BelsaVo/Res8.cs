@@ -341,7 +341,7 @@ namespace BelsaVo
             /// </summary>
             public override Res8 GetRID(byte[] source)
             {
-                var size67 = GetBitmapSize(source);
+                var bitmapSize = GetBitmapSize(source);
 
                 var n8 = (int)((uint)GetCRC12345_Core(source) % 12960000);
                 var n8_5 = n8 / 216000;
@@ -353,11 +353,11 @@ namespace BelsaVo
                 var n8_2 = n8 / 60;
                 var n8_1 = n8 % 60;
 
-                var _67 = Get图像大小近似值因子(size67.Width);
-                var _68 = Get图像大小近似值因子(size67.Height);
-                var f4 = Get第5位倍数因子(图像大小近似值[_67] * 图像大小近似值[_68], source.Length);
+                var widthFactor = Get图像大小近似值因子(bitmapSize.Width);
+                var heightFactor = Get图像大小近似值因子(bitmapSize.Height);
+                var f4 = Get第5位倍数因子(图像大小近似值[widthFactor] * 图像大小近似值[heightFactor], source.Length);
 
-                return "L" + SetN60(n8_5) + SetN60(n8_3) + SetN60(n8_2) + SetN60(n8_1) + SetN60(f4) + SetN60(_67) + SetN60(_68);
+                return "L" + SetN60(n8_5) + SetN60(n8_3) + SetN60(n8_2) + SetN60(n8_1) + SetN60(f4) + SetN60(widthFactor) + SetN60(heightFactor);
             }
 
             private Size GetBitmapSize(byte[] source)
@@ -381,9 +381,9 @@ namespace BelsaVo
                 }
             }
 
-            private int Get第5位倍数因子(int size67, int len)
+            private int Get第5位倍数因子(int approxArea, int len)
             {
-                var f = len * PhotoWidth / size67;
+                var f = len * PhotoWidth / approxArea;
 
                 for (int i = 2; i < 第5位倍数值.Length; i++)
                 {

@@ -20,8 +20,7 @@ namespace BelsaVo.Sgf {
         public void AdjustByPara(SgfParas paras) { } // Seq 已由 SgfParser.CreateNSeq 按参数读入，Val 不存参数名
         public string GetSgfText(SgfParas paras) {
             var nuId = paras.AddSgf("Temp");
-            var gibton = SgfMaker.FromSeq(Seq, paras);
-            paras[nuId] = gibton;
+            paras[nuId] = SgfMaker.FromSeq(Seq, paras);
             return "NSEQ[" + nuId + "]";
         }
 

@@ -6,7 +6,7 @@ namespace BelsaVo.Wf
 {
     public static class ControlAnimator
     {
-        private const int Frenq = 25; // 25 frames per second
+        private const int FramesPerSecond = 25; // 25 frames per second
         private const int Velocity = 1200; // 1200 pixels per second
         private static float GetSeconds(float distance) => (distance + 200) / Velocity;
         private static float GetSeconds(int deltaX, int deltaY) => GetSeconds((float)Math.Sqrt(deltaX * deltaX + deltaY * deltaY));
@@ -69,8 +69,8 @@ namespace BelsaVo.Wf
             {
                 float distance = (float)Math.Sqrt((target.X - c.Left) * (target.X - c.Left) + (target.Y - c.Top) * (target.Y - c.Top)); // 使用勾股定理
                 float seconds = GetSeconds(distance);
-                delta = new PointF((target.X - c.Left) / seconds / Frenq, (target.Y - c.Top) / seconds / Frenq);
-                return (int)(seconds * Frenq);
+                delta = new PointF((target.X - c.Left) / seconds / FramesPerSecond, (target.Y - c.Top) / seconds / FramesPerSecond);
+                return (int)(seconds * FramesPerSecond);
             }
         }
     }

@@ -408,14 +408,14 @@ namespace BelsaVo.Wf
 			var objBmp = new Bitmap(ObjWidth, ObjHeight);
 			Gbl.Assert(objBmp.PixelFormat == bmp.PixelFormat);
 
-			var srcSrc = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+			var srcData = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
 			var objSrc = objBmp.LockBits(objRect, ImageLockMode.WriteOnly, bmp.PixelFormat);
-			var BytesPerRow = Math.Abs(srcSrc.Stride);
+			var BytesPerRow = Math.Abs(srcData.Stride);
 
 			var endWidth = ObjWidth - iLen;
 			var endY = ObjHeight - iLen;
 
-			SrcPtr = srcSrc.Scan0;
+			SrcPtr = srcData.Scan0;
 			ObjPtr = new IntPtr(objSrc.Scan0.ToInt64() + ((iLen * ObjWidth) + iLen) * 4);
 
 			var wWidth = Width - 1;
@@ -486,7 +486,7 @@ namespace BelsaVo.Wf
 				}
 			}
 			objBmp.UnlockBits(objSrc);
-			bmp.UnlockBits(srcSrc);
+			bmp.UnlockBits(srcData);
 
 			return objBmp;
         }
@@ -504,14 +504,14 @@ namespace BelsaVo.Wf
 			var objBmp = new Bitmap(ObjWidth, ObjHeight);
 			Gbl.Assert(objBmp.PixelFormat == bmp.PixelFormat);
 
-			var srcSrc = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+			var srcData = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
 			var objSrc = objBmp.LockBits(objRect, ImageLockMode.WriteOnly, bmp.PixelFormat);
-			var BytesPerRow = Math.Abs(srcSrc.Stride);
+			var BytesPerRow = Math.Abs(srcData.Stride);
 
 			var endWidth = ObjWidth - iLen;
 			var endY = ObjHeight - iLen;
 
-			SrcPtr = srcSrc.Scan0;
+			SrcPtr = srcData.Scan0;
 			ObjPtr = objSrc.Scan0;
 
 			for (int y = 0; y < Height; y++, ObjPtr = new IntPtr(ObjPtr.ToInt64() + 8 * iLen))
@@ -537,7 +537,7 @@ namespace BelsaVo.Wf
 				}
 			}
 			objBmp.UnlockBits(objSrc);
-			bmp.UnlockBits(srcSrc);
+			bmp.UnlockBits(srcData);
 
 			return objBmp;
 		}
@@ -590,11 +590,11 @@ namespace BelsaVo.Wf
             var objBmp = new Bitmap(ObjWidth, ObjHeight);
             Gbl.Assert(objBmp.PixelFormat == bmp.PixelFormat);
 
-            var srcSrc = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+            var srcData = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
             var objSrc = objBmp.LockBits(objRect, ImageLockMode.WriteOnly, bmp.PixelFormat);
-            var bytesPerRow = Math.Abs(srcSrc.Stride);
+            var bytesPerRow = Math.Abs(srcData.Stride);
 
-            SrcPtr = srcSrc.Scan0;
+            SrcPtr = srcData.Scan0;
             ObjPtr = new IntPtr(objSrc.Scan0.ToInt64() + ((iLen * ObjWidth) + iLen) * 4);
 
             for (int y = 0; y < Height; y++, ObjPtr = new IntPtr(ObjPtr.ToInt64() + 8 * iLen))
@@ -637,7 +637,7 @@ namespace BelsaVo.Wf
                 }
             }
             objBmp.UnlockBits(objSrc);
-            bmp.UnlockBits(srcSrc);
+            bmp.UnlockBits(srcData);
 
             return objBmp;
         }
@@ -656,11 +656,11 @@ namespace BelsaVo.Wf
             var objBmp = new Bitmap(ObjWidth, ObjHeight);
             Gbl.Assert(objBmp.PixelFormat == bmp.PixelFormat);
 
-            var srcSrc = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+            var srcData = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
             var objSrc = objBmp.LockBits(objRect, ImageLockMode.WriteOnly, bmp.PixelFormat);
-            var BytesPerRow = Math.Abs(srcSrc.Stride);
+            var BytesPerRow = Math.Abs(srcData.Stride);
 
-            SrcPtr = srcSrc.Scan0;
+            SrcPtr = srcData.Scan0;
             ObjPtr = objSrc.Scan0;
             for (int y = 0; y < Height; y++)
             {
@@ -688,7 +688,7 @@ namespace BelsaVo.Wf
                 }
             }
             objBmp.UnlockBits(objSrc);
-            bmp.UnlockBits(srcSrc);
+            bmp.UnlockBits(srcData);
 
             return objBmp;
         }
@@ -705,11 +705,11 @@ namespace BelsaVo.Wf
 			var objBmp = new Bitmap(ObjWidth, ObjHeight);
 			Gbl.Assert(objBmp.PixelFormat == bmp.PixelFormat);
 
-			var srcSrc = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
+			var srcData = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadOnly, bmp.PixelFormat);
 			var objSrc = objBmp.LockBits(objRect, ImageLockMode.WriteOnly, bmp.PixelFormat);
-			var BytesPerRow = Math.Abs(srcSrc.Stride);
+			var BytesPerRow = Math.Abs(srcData.Stride);
 
-			SrcPtr = srcSrc.Scan0;
+			SrcPtr = srcData.Scan0;
 			ObjPtr = objSrc.Scan0;
 			for (int y = 0; y < Height; y++)
 			{
@@ -737,7 +737,7 @@ namespace BelsaVo.Wf
 				}
 			}
 			objBmp.UnlockBits(objSrc);
-			bmp.UnlockBits(srcSrc);
+			bmp.UnlockBits(srcData);
 
 			return objBmp;
 		}

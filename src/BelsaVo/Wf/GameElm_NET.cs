@@ -46,10 +46,10 @@ namespace BelsaVo.Wf
 				scaleX = (float)clientSize.Width / Width_Min;
 				scaleY = (float)clientSize.Height / Height_Std;
 
-				var scaleY2_ = scaleX * MaximizeScaleY;
-				if (scaleY > scaleY2_) {
-					loc.Y = Gbl.Round((clientSize.Height - scaleY2_ * Height_Std) / 2);
-					scaleY = scaleY2_;
+				var maxScaleY = scaleX * MaximizeScaleY;
+				if (scaleY > maxScaleY) {
+					loc.Y = Gbl.Round((clientSize.Height - maxScaleY * Height_Std) / 2);
+					scaleY = maxScaleY;
 				}
 
 				loc.X = (int)(-60 * scaleX);
@@ -59,10 +59,10 @@ namespace BelsaVo.Wf
 				scaleX = (float)clientSize.Width / Width_Std;
 				scaleY = (float)clientSize.Height / Height_Std;
 
-				var scaleX2_ = scaleY * MaximizeScaleX;
-				if (scaleX > scaleX2_) {
-					loc.X = Gbl.Round((clientSize.Width - scaleX2_ * Width_Std) / 2);
-					scaleX = scaleX2_;
+				var maxScaleX = scaleY * MaximizeScaleX;
+				if (scaleX > maxScaleX) {
+					loc.X = Gbl.Round((clientSize.Width - maxScaleX * Width_Std) / 2);
+					scaleX = maxScaleX;
 				}
 			}
 			else {

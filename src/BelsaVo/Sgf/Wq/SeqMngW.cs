@@ -36,7 +36,7 @@ namespace BelsaVo.Sgf.Wq
 
         private void Init所有标准着手Prisoners(StoneBoard Board, Seq seq)
         {
-            Wz wz;
+            BoardHolder wz;
             wz.Board = Board;
             Init所有标准着手Prisoners(seq.Root, ref wz);
 
@@ -44,7 +44,7 @@ namespace BelsaVo.Sgf.Wq
                 Init所有标准着手Prisoners(wz.Board, seq.Next);
         }
 
-        static void Init所有标准着手Prisoners(SgfNode node, ref Wz wz)
+        static void Init所有标准着手Prisoners(SgfNode node, ref BoardHolder wz)
         {
             wz.Board.PlayNode创建方式(node);
 
@@ -276,7 +276,7 @@ namespace BelsaVo.Sgf.Wq
         }
 
         [StructLayout(LayoutKind.Auto)]
-        private struct Wz
+        private struct BoardHolder
         {
             public StoneBoard Board;
         }
