@@ -255,8 +255,7 @@ namespace BelsaVo
 				player.SetDecimal("名次率", Math.Round(B, 6));
 			}
 			var x = 计算综合指标(A, B);
-			var res = x * 1.9m - 0.9m;
-			return res;
+			return x * 1.9m - 0.9m;
 
 		}
 		
@@ -698,7 +697,7 @@ namespace BelsaVo
 			int lv;
 			if ((lv = getLv()) > 0) return Lv2Elo(lv);
 			if (text.EndsWith("d") && text.Length > 2 && text[text.Length - 3] == '.')
-				return (decimal)1950 + decimal.Parse(text.LeftMinus(-1)) * Elo25级;
+				return 1950m + decimal.Parse(text.LeftMinus(-1)) * Elo25级;
 			return 0;
 			#endregion
 			#region 显示文本转换

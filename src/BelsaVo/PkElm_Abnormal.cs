@@ -25,8 +25,7 @@ namespace BelsaVo
                 if (multi == null) return null;
                 multi = multi.Trim();
                 List<Block> blocks = CreateBlockList(multi);
-                string txt = blocks.JoinCR(b => b.ToString());
-                return txt;
+                return blocks.JoinCR(b => b.ToString());
             }
 
             protected static List<Block> CreateBlockList(string inner)

@@ -23,8 +23,7 @@ namespace BelsaVo
         if (Items.Count == 1) return Items[0];
         UseTransaction = true;
         string tsql = Items.JoinCR();
-        var rt = "SET XACT_ABORT ON;\nBEGIN TRANSACTION;\n" + tsql + "\nCOMMIT TRANSACTION;";
-        return rt;
+        return "SET XACT_ABORT ON;\nBEGIN TRANSACTION;\n" + tsql + "\nCOMMIT TRANSACTION;";
       }
     }
   }

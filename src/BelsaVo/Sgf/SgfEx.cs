@@ -460,10 +460,9 @@ namespace BelsaVo.Sgf
         public static decimal MakeEloDelta(decimal myElo, decimal oppElo, decimal 比赛结果)
         {
             double n = Math.Min(3, (double)(oppElo - myElo) / 400);
-            decimal r2 = (decimal)1 / (1 + (decimal)Math.Pow(10, n));
+            decimal r2 = 1m / (1 + (decimal)Math.Pow(10, n));
             decimal K = 45 - (myElo + oppElo) / 2 / 100;
-            decimal delta = Math.Round(K * (比赛结果 - r2), 1);
-            return delta;
+            return Math.Round(K * (比赛结果 - r2), 1);
         }
 
         public static decimal MakeEloDelta(string 项目,
@@ -485,8 +484,7 @@ namespace BelsaVo.Sgf
                     oppElo = oppElo + (执红黑 == "白" ? -40 : 40);
                 比赛结果 = 得分 < 对手得分 ? 0m : 得分 > 对手得分 ? 1m : 0.5m;
             }
-            decimal value = MakeEloDelta(myElo, oppElo, 比赛结果);
-            return value;
+            return MakeEloDelta(myElo, oppElo, 比赛结果);
         }
 
         public static decimal MakeEloDelta(
@@ -500,7 +498,7 @@ namespace BelsaVo.Sgf
                 if (losec < 0) losec = 0;
                 decimal deltaWin = MakeEloDelta(myElo, oppElo, 1);
                 decimal deltaLose = MakeEloDelta(myElo, oppElo, 0);
-                return (decimal)winc * deltaWin + (decimal)losec * deltaLose;
+                return winc * deltaWin + losec * deltaLose;
             }
             else
             {

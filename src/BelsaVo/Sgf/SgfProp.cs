@@ -136,8 +136,7 @@ namespace BelsaVo.Sgf {
             var ri = valTexts.IndexOf(']');
             while(ri > 0 && valTexts[ri - 1] == '\\') ri = valTexts.IndexOf(']', ri + 1);
             if(ri < 0) { Gbl.Break(); return null; }
-            var r = valTexts.Substring(1, ri - 1).Replace("\\]", "]");
-            return r;
+            return valTexts.Substring(1, ri - 1).Replace("\\]", "]");
         }
 
         /// <summary>对有明确语义的属性添加语义正确性验证</summary>

@@ -39,8 +39,7 @@ namespace BelsaVo.Svg
                         Gbl.Break("无法创建精灵：" + typeMsg);
                         return null;
                     }
-                    var ret = (JvgElm)cons.Invoke(new object[0]);
-                    return ret;
+                    return (JvgElm)cons.Invoke(new object[0]);
                 }
             }
             

@@ -1022,8 +1022,7 @@ namespace BelsaVo.Svg {
 			var xe = new XmlDocument();
 			xe.LoadXml(GblRes2.ReadText(rk));
 			ReplaceCore(xe.DocumentElement);
-			var outE = Importer.Replace(this, xe.DocumentElement);
-			return outE;
+			return Importer.Replace(this, xe.DocumentElement);
 		}
 		public ELM ReplaceRk<ELM>(ResKey rk, Func<ELM> creator) where ELM :JvgElm {
 			var xe = new XmlDocument();

@@ -800,9 +800,9 @@ namespace BelsaVo.Svg
             if (minWidth >= Width_Std && minHeight >= Height_Std)
                 return new Size(Width_Std, Height_Std);
 
-            float ScaleX = Math.Min(minWidth / 1280f, minHeight / 800f);
+            float ScaleX = Math.Min(minWidth / (float)Width_Std, minHeight / (float)Height_Std);
 
-            return new Size(Gbl.Round(ScaleX * 1280), Gbl.Round(ScaleX * 800));
+            return new Size(Gbl.Round(ScaleX * Width_Std), Gbl.Round(ScaleX * Height_Std));
         }
         public void ResetParams()
         {

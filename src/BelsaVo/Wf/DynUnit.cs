@@ -71,16 +71,14 @@ namespace BelsaVo.Wf {
 				string suffix="."+ns+".Config.xml";
 				string resource=ass.GetManifestResourceNames().SingleOrDefault(s=>s.EndsWith(suffix));
 				if(resource==null)return null;
-				CsxElm result=RootElm<CsxElm>.Load(ass.GetManifestResourceStream(resource));
-				return result;
+				return RootElm<CsxElm>.Load(ass.GetManifestResourceStream(resource));
 			}
 		}
 		private static CsxElm LoadUnitCfg(string version,string unit) {
 			PkElm elm=RootConfig.ByName(unit+"Cfg"+(version??"1")); //条件：字母组合+形如"0","32"等
 			Res8 res8=(Res8)elm?.Attr("rData");
 			if(res8==null)throw Gbl.Exception("未能装载组件方式的动态内容："+unit);
-			CsxElm result=RootElm<CsxElm>.Load(res8.FullPath);
-			return result;
+			return RootElm<CsxElm>.Load(res8.FullPath);
 		}
 	}
 }

@@ -238,8 +238,7 @@ namespace BelsaVo.Wj
                 bt += int.Parse(s2.Substring(i, 2));
             bt %= 100;
             bt = 99 - bt;
-            string regCode = bt.ToString("00") + s2;
-            return regCode;
+            return bt.ToString("00") + s2;
         }
     }
 }

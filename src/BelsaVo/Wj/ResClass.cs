@@ -35,8 +35,7 @@ namespace BelsaVo.Wj
                 Gbl.Assert(rk.Length == 6 || rk.Length == 8);
                 return new ResKey { RID = rk };
             }
-            ResKey res = new ResKey() { Prefix = index == 0 ? null : rk.Substring(0, index), Name = rk.Substring(index + 1) };
-            return res;
+            return new ResKey() { Prefix = index == 0 ? null : rk.Substring(0, index), Name = rk.Substring(index + 1) };
         }
 
         public static ResKey From(string rk) => rk;
