@@ -614,8 +614,7 @@ namespace BelsaVo.Svg
                 case TextAlignType.左上自动换行: { gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, rf, sf); } break;
                 case TextAlignType.左上自动缩小:
                     {
-                        var start = font;
-                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
+                        font = 缩小到宽度内(font);
                         gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, V2, sf);
                     }
                     break;
@@ -625,8 +624,7 @@ namespace BelsaVo.Svg
                 case TextAlignType.左边自动缩小:
                     {
                         sf.LineAlignment = StringAlignment.Center;
-                        var start = font;
-                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
+                        font = 缩小到宽度内(font);
                         gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, rf, sf);
                     }
                     break;
@@ -639,8 +637,7 @@ namespace BelsaVo.Svg
                 case TextAlignType.中间自动缩小:
                     {
                         sf.Alignment = StringAlignment.Center; sf.LineAlignment = StringAlignment.Center; sf.FormatFlags |= StringFormatFlags.NoWrap;
-                        var start = font;
-                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
+                        font = 缩小到宽度内(font);
                         gp.AddString(Text, font.FontFamily, (int)font.Style, font.Size, rf, sf);
                     }
                     break;
@@ -676,6 +673,14 @@ namespace BelsaVo.Svg
 
 
 
+        /// <summary>逐步缩小字号直到文本宽度不超过元素宽度，中间字体随即释放</summary>
+        Font 缩小到宽度内(Font font)
+        {
+            var start = font;
+            while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
+            return font;
+        }
+
         void Draw_Standard()
         {
             var font = Scale == 1 ? Font : new Font(Font.FontFamily, Font.Size * Scale, Font.Style, GraphicsUnit.Pixel);
@@ -689,8 +694,7 @@ namespace BelsaVo.Svg
                 case TextAlignType.左上自动换行: { Gr.DrawString(Text, font, brush, new RectangleF(X, Y, Size.Width, Size.Height)); } break;
                 case TextAlignType.左上自动缩小:
                     {
-                        var start = font;
-                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
+                        font = 缩小到宽度内(font);
                         Gr.DrawString(Text, font, brush, new PointF(X, Y));
                     }
                     break;
@@ -700,8 +704,7 @@ namespace BelsaVo.Svg
                 case TextAlignType.左边自动缩小:
                     {
                         sf.LineAlignment = StringAlignment.Center;
-                        var start = font;
-                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
+                        font = 缩小到宽度内(font);
                         Gr.DrawString(Text, font, brush, new RectangleF(X, Y, Size.Width, Size.Height), sf);
                     }
                     break;
@@ -714,8 +717,7 @@ namespace BelsaVo.Svg
                 case TextAlignType.中间自动缩小:
                     {
                         sf.Alignment = StringAlignment.Center; sf.LineAlignment = StringAlignment.Center; sf.FormatFlags |= StringFormatFlags.NoWrap;
-                        var start = font;
-                        while (font.Size > 1 && Gr.MeasureString(Text, font).Width > Size.Width * ScaleX) { var f = font; font = new Font(font.FontFamily, font.Size - 1, font.Style, GraphicsUnit.Pixel); if (f != start) f.Dispose(); }
+                        font = 缩小到宽度内(font);
                         Gr.DrawString(Text, font, brush, new RectangleF(X, Y, Size.Width, Size.Height), sf);
                     }
                     break;
