@@ -808,7 +808,7 @@ namespace BelsaVo {
 			So仅更新使用.Query获取更新包(Def.ProductKey, Application.ProductVersion, (rv) => {
 				// Copy文件的代码 ----------------
 				var tmpDir = Path.GetTempPath();
-				var tmpPath = Path.Combine(tmpDir, rv.Attr("FileName"));
+				var tmpPath = Path.Combine(tmpDir, Path.GetFileName(rv.Attr("FileName")));
 				try {
 					var procs = System.Diagnostics.Process.GetProcessesByName(rv.Attr("FileName").Replace(".exe", ""));
 					if (procs.Length > 0) { // 关掉正在运行的安装进程
