@@ -73,9 +73,9 @@ namespace BelsaVo.Dortatix.Xq
             };
             m.经典读法 = Make经典读法(m);
             m.Type = MoveType.正常;
+            PlayMove(m);
             if (Is将军(m.St.OppColor))
                 m.Type = MoveType.将军;
-            PlayMove(m);
             return m;
         }
         public void PlayMove(Move m)
