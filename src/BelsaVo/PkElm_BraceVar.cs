@@ -199,8 +199,9 @@ namespace BelsaVo
                     string for_td = "<table><tbody><tr>" + for_td_icon + for_td_right + "</tr></tbody></table>";
                     cls = " class='" + (cls ?? "r0") + "'";
                     for_td = "<div" + cls + " onclick='OnItemClick({Xpath})'>" + for_td + "</div>";
+                    int n = 0; //第n项的相对路径，使点击处理得知所点击的项
                     string rt = data.OfPath(dataXPath).Merge(e => {
-                        string forTyId=for_td.Replace("{Xpath}","&apos;"+dataXPath+"&apos;");
+                        string forTyId=for_td.Replace("{Xpath}","&apos;("+dataXPath+")["+ ++n +"]&apos;");
 
                         return forTyId;
                     });
