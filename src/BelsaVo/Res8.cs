@@ -554,6 +554,7 @@ namespace BelsaVo
                 case "yml":
                     var txt = File.ReadAllText(path);
                     return GetTypeFromYmlText(txt);
+                case "sgf": return MakeSgfRID(File.ReadAllText(path)).ResType;
                 case "png": return Type.Png图像L;
                 case "mp3": return Type.Mp3声音R;
             }
