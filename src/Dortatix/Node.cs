@@ -188,7 +188,18 @@ namespace BelsaVo.Dortatix {
             if(prev.Next == this) prev.Next = Next;
             else {
                 if(prev.Next.VarList == null || !prev.Next.VarList.Contains(this)) throw Gbl.Exception();
-                prev.Next.VarList.Remove((VarRoot)this);
+                VarList vl = prev.Next.VarList;
+                int index = vl.IndexOf((VarRoot)this);
+                vl.Remove((VarRoot)this);
+                if(HasNext) {   // 变化图的后续着手（及其变化图）接替成为变化图的第一手
+                    VarRoot root = new VarRoot() { Prev = prev, Game = Game, Next = Next.Next };
+                    Next.Where(p => !(p is VarList)).ToList().ForEach(p => { p.Node = root; root.AddCore(p); });
+                    vl.InsertRange(index, Next.VarList?.Prepend(root) ?? new[] { root });
+                    if(root.HasNext) {
+                        root.Next.Prev = root;
+                        root.Next.VarList?.ForEach(n => n.Prev = root);
+                    }
+                }
             }
             if(HasNext) {
                 Next.Prev = prev;
