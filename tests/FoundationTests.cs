@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using BelsaVo;
 using Xunit;
@@ -27,6 +28,14 @@ namespace Ds.Tests
         [InlineData("Z0000001", "zip")]
         public void Res8FileExtensionFollowsTheTypeLetter(string rid, string ext)
             => Assert.Equal(ext, ((Res8)rid).FileExt);
+
+        [Fact]
+        public void AnSgfFileIsTypedByItsContent()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "国象对局.sgf");
+            File.WriteAllText(path, "(;GM[3];W[e2e4])");
+            Assert.Equal(Res8.Type.Sgf国象, Res8.GetTypeFromFileExt(path));
+        }
     }
 
     /// <summary>
@@ -96,6 +105,16 @@ namespace Ds.Tests
             var redi = PkElm.Load<RediElm>("<Redi 网址='a?x=1&amp;y=2'/>");
             var qr = PkElm.Load("<Qr Where=\"u='{网址}'\"/>").Clone替换(redi);
             Assert.Equal("u='a?x=1&y=2'", qr.Attr("Where"));
+        }
+
+        [Fact]
+        public void EachItemOfAListPassesItsOwnPathToTheClickHandler()
+        {
+            var root = PkElm.Load("<R><Data><Item 名称='a'/><Item 名称='b'/></Data><Para><Lst Name='L' Data='Item'/></Para><Body><p>{L}</p></Body></R>");
+            var items = PkElm.BraceVar.替换大括号内容Rpt(root).OfPath("Body/p/div").ToList();
+            Assert.Equal(2, items.Count);
+            var path = items[1].Attr("onclick").Split('\'')[1];
+            Assert.Equal("b", root.FirstChild.ByPath(path).Attr("名称"));
         }
     }
 }

@@ -256,6 +256,17 @@ namespace Ds.Tests
         }
     }
 
+    public class RankTests
+    {
+        [Fact]
+        public void AnEliteRatingAboveTheTitleTableHasNoStandardText()
+        {
+            Assert.Equal("3p", Rank.Elo2Text标准("中象", 1800));
+            Assert.Null(Rank.Elo2Text标准("中象", 1850));
+            Assert.Null(Rank.Elo2Text标准("国象", 1850));
+        }
+    }
+
     public class SeqMngTests
     {
         [Theory]
