@@ -6,7 +6,8 @@ using System.Text;
 namespace BelsaVo
 {
     /// <summary>
-    /// 对称加密: AES-256-CBC, 密钥为密钥串的 SHA256, 随机 IV 置于密文之前.
+    /// 对称加密: AES-256-CBC, 密钥为密钥串的 SHA256, IV 置于密文之前.
+    /// Base64 形式的 IV 取自明文的 HMAC, 同一密钥与明文得到同一密文(调用方比较密文, 如 User.LoginT 的密码); 字节形式为随机 IV.
     /// 无密钥的字节形式(网络包的控制文本)使用产品内置的密钥串.
     /// </summary>
     public static class Crypto2
@@ -16,7 +17,14 @@ namespace BelsaVo
         public static string EncryptToBase64(string key, string text)
         {
             if (text == null) return null;
-            return Convert.ToBase64String(Encrypt(DeriveKey(key), Encoding.UTF8.GetBytes(text)));
+            var k = DeriveKey(key);
+            var plain = Encoding.UTF8.GetBytes(text);
+            using (var hmac = new HMACSHA256(k))
+            {
+                var iv = hmac.ComputeHash(plain);
+                Array.Resize(ref iv, 16);
+                return Convert.ToBase64String(Encrypt(k, plain, iv));
+            }
         }
 
         /// <summary>解密 EncryptToBase64 的结果; 密文非法时抛出异常</summary>
@@ -51,12 +59,12 @@ namespace BelsaVo
             }
         }
 
-        private static byte[] Encrypt(byte[] key, byte[] plain)
+        private static byte[] Encrypt(byte[] key, byte[] plain, byte[] iv = null)
         {
             using (var aes = Aes.Create())
             {
                 aes.Key = key;
-                aes.GenerateIV();
+                if (iv != null) aes.IV = iv; else aes.GenerateIV();
                 using (var ms = new MemoryStream())
                 {
                     ms.Write(aes.IV, 0, aes.IV.Length);
