@@ -100,11 +100,11 @@ namespace BelsaVo {
       public static string Elo2Text标准(decimal elo) => Lv2Text标准(Elo2Lv(elo));
 
       public static string Lv2Text(int lv) {
-         return lv <= 0 || lv > 业余级别称号.Length ? null : 业余级别称号[lv - 1][0];
+         return lv.Between(1, 业余级别称号.Length) ? 业余级别称号[lv - 1][0] : null;
       }
 
       public static string Lv2Text标准(int lv) {
-         return lv <= 0 || lv > 业余级别称号.Length ? null : 业余级别称号[lv - 1][2];
+         return lv.Between(1, 业余级别称号.Length) ? 业余级别称号[lv - 1][2] : null;
       }
 
       public static decimal Lv2Elo(int lv) {
