@@ -190,7 +190,7 @@ namespace BelsaVo.Dortatix {
                 if(prev.Next.VarList == null || !prev.Next.VarList.Contains(this)) throw Gbl.Exception();
                 VarList vl = prev.Next.VarList;
                 int index = vl.IndexOf((VarRoot)this);
-                vl.Remove((VarRoot)this);
+                vl.RemoveAt(index);
                 if(HasNext) {   // 变化图的后续着手（及其变化图）接替成为变化图的第一手
                     VarRoot root = new VarRoot() { Prev = prev, Game = Game, Next = Next.Next };
                     Next.Where(p => !(p is VarList)).ToList().ForEach(p => { p.Node = root; root.AddCore(p); });
